@@ -1,0 +1,110 @@
+using Assets.Helpers;
+using SmartLocalization;
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Assets.UI
+{
+    public class LocalizationScript : MonoBehaviour
+    {
+        /// <summary>
+        /// Shared by every instance, so the language is chosen once per run; later instances only
+        /// refresh their labels.
+        /// </summary>
+        private static object _lock = new object();
+        private static bool _isLockInit = false;
+        private void Start()
+        {
+            try
+            {
+                if (!_isLockInit)
+                {
+                    lock (_lock)
+                    {
+                        if (!_isLockInit)
+                        {
+                            SetLock();
+                            _isLockInit = true;
+                        }
+                    }
+                }
+                RefreshLabels();
+            }
+            catch (Exception ex)
+            {
+                Debug.Log(ex.Message);
+            }
+        }
+
+        public void SetLock()
+        {
+            try
+            {
+                // A saved choice wins. Otherwise a Polish or Russian system language is used,
+                // anything else becomes English, and the result is saved for later runs.
+                string lock_lang = GameCenterHelper.GetLanguage();
+                if (string.IsNullOrEmpty(lock_lang))
+                {                                       
+                    if (Application.systemLanguage == SystemLanguage.Polish)
+                        lock_lang = "Lang_Polish";
+                    else if (Application.systemLanguage == SystemLanguage.Russian)
+                        lock_lang = "Lang_Russian";
+                    else
+                        lock_lang = "Lang_English";
+                    GameCenterHelper.SaveLanguage(lock_lang);
+                }
+                // An unrecognized saved value leaves the current language unchanged.
+                switch (lock_lang)
+                {
+                    case "Lang_English":
+                        LanguageManager.Instance.ChangeLanguage("en");
+                        break;
+                    case "Lang_Russian":
+                        LanguageManager.Instance.ChangeLanguage("ru");
+                        break;
+                    case "Lang_Polish":
+                        LanguageManager.Instance.ChangeLanguage("pl");
+                        break;
+                }
+                RefreshLabels();
+            }
+            catch(Exception ex)
+            {
+                UnityEngine.Debug.Log(ex.Message);
+            }
+        }
+
+        public void RefreshLabels()
+        {
+            Font font = null;
+            try
+            {
+                // Includes inactive children. Each label's object name is its translation key, and
+                // labels whose names are not keys keep their text.
+                foreach (Text lbl in this.gameObject.GetComponentsInChildren<Text>(true))
+                {                    
+                    if (lbl != null)
+                    {                        
+                        lbl.font = font;
+                        string key = lbl.name;
+                        if (LanguageManager.Instance.HasKey(key))
+                        {
+                            key = TranslateHelper.GetTextValue(key);
+                            if (!string.IsNullOrEmpty(key))
+                            {                                
+                                // "[ENTER]" in a translation becomes a line break.
+                                key = key.Replace("[ENTER]", "\r\n");                               
+                            }
+                            lbl.text = key;
+                        }
+                    }
+                }
+            }
+            catch(Exception ex)
+            {
+                UnityEngine.Debug.Log(ex.Message);
+            }
+        }
+    }
+}
