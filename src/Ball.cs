@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets;
+using Assets; using Game = Assets.Game;
 using Assets.Infos;
 using Assets.Packs;
 using SmartLocalization;

@@ -3,10 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Assets.Game.Enums;
-using Assets.Game.World;
-using Assets.Helpers.Achievements;
+using static Assets.Game.World;
 using Assets.Helpers.Contracts;
-using Assets.Helpers.SecurePrefs;
+using static Assets.Helpers.SecurePrefs;
 using Assets.Packs;
 using Assets.UI.Enums;
 
@@ -149,7 +148,7 @@ public static class GameCenterHelper
 
         if (!IsObsoletteModeLocked(HardMode.NightMare, packId))
         {
-            flags |= DifficultyFlags.Nightmare;
+            flags |= DifficultyFlags.NightMare;
         }
 
         return flags;

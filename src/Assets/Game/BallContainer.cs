@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Classes;
 using Assets.Game;
 using Assets.Helpers;
 using Assets.Helpers.Contracts;

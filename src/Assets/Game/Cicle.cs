@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Game.Base;
-using Assets.Game.Science;
 using Assets.Game.Enums;
 using Assets.Helpers;
 using Assets.Helpers.Contracts;
@@ -496,7 +495,7 @@ namespace Assets.Game
             DestroyForm();
         }
 
-        public void GameBegin(HardMode mode, bool isNewGame)
+        public void GameBegin(HardMode mode, bool isNewGame = true)
         {
             World.Audios.StopSplashIntro(false);
             MascotHelper.Set(MascotType.None);

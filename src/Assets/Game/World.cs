@@ -1002,7 +1002,7 @@ namespace Assets.Game
             /// After the game ends only the coins value is refreshed, and time and score are
             /// ignored.
             /// </summary>
-            public static void UpdateTimeScoreCoins(DateTime? time, int score, int coins, bool isInfinity)
+            public static void UpdateTimeScoreCoins(DateTime? time, int score, int coins, bool isInfinity = true)
             {
                 if (_isEndGame)
                 {

@@ -5,7 +5,7 @@ namespace Assets.Helpers
     using System.Linq;
 
     using Assets.Game.Enums;
-    using Assets.Game.World;
+    using static Assets.Game.World;
     using Assets.Packs;
 
     using UnityEngine;

@@ -3,9 +3,8 @@ using System.Collections.Generic;
 using Assets.Game;
 using Assets.Game.Enums;
 using Assets.Game.Levels;
-using Assets.Game.World;
+using static Assets.Game.World;
 using Assets.Helpers.Contracts;
-using Assets.Network;
 using Assets.Packs;
 using Assets.UI.Enums;
 using CodeStage.AntiCheat.ObscuredTypes;
@@ -796,7 +795,7 @@ namespace Assets.Helpers
             return -1;
         }
 
-        public static int GetBonusPoints(KittenType kitten)
+        public static int GetBonusPoints(this KittenType kitten)
         {
             switch (kitten)
             {

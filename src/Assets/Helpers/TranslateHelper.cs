@@ -20,7 +20,7 @@ namespace Assets.Helpers
         /// rest. Null or empty falls back to the device language. Unknown names throw from
         /// Enum.Parse.
         /// </summary>
-        public static SystemLanguage ConvertFromDescription(string description)
+        public static SystemLanguage ConvertFromDescription(this string description)
         {
             if (string.IsNullOrEmpty(description))
             {
@@ -145,7 +145,7 @@ namespace Assets.Helpers
         /// Each Text's GameObject name is used as its localization key. isButtons upper-cases the
         /// translated strings.
         /// </summary>
-        public static void Translate(GameObject gameObject, bool isButtons = true)
+        public static void Translate(this GameObject gameObject, bool isButtons = true)
         {
             try
             {
@@ -158,7 +158,7 @@ namespace Assets.Helpers
             }
         }
 
-        public static string GetTextValue(string name)
+        public static string GetTextValue(this string name)
         {
             var result = LanguageManager.Instance.GetTextValue(name);
             if (!string.IsNullOrEmpty(result))
@@ -174,7 +174,7 @@ namespace Assets.Helpers
             return result;
         }
 
-        public static void SetText(Text text, string name, bool isButtons)
+        public static void SetText(this Text text, string name, bool isButtons = true)
         {
             // Texts named "LevelText" keep their own font. Texts whose name is not a key keep
             // their current text but still get the language font.

@@ -162,7 +162,7 @@ namespace Assets.Helpers
             }
         }
 
-        public static void SetColor(GameObject obj)
+        public static void SetColor(this GameObject obj)
         {
             try
             {
@@ -210,7 +210,7 @@ namespace Assets.Helpers
             }
         }
 
-        public static void UnSubscribe(GameObject obj)
+        public static void UnSubscribe(this GameObject obj)
         {
             try
             {
@@ -229,7 +229,7 @@ namespace Assets.Helpers
         /// Existing listeners are removed first, so calling this again never stacks handlers.
         /// Inactive buttons are included.
         /// </summary>
-        public static void Subscribe(GameObject obj, Action<GameObject> action)
+        public static void Subscribe(this GameObject obj, Action<GameObject> action)
         {
             try
             {

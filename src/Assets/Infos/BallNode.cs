@@ -84,7 +84,7 @@ namespace Assets.Infos
         /// Accepts the type only if fewer than 3 same-type visits are reached from this cell. On
         /// failure the type stays set and the caller draws again.
         /// </summary>
-        public bool TrySetBallType(global::BallType type)
+        public bool TrySetBallType(BallType type)
         {
             BallType = type;
             var find = TypesFound(type, 3);

@@ -1,8 +1,6 @@
-using Assets.Game.Logic;
 using Assets.Game;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Game.Session;
 using UnityEngine;
 
 namespace Assets.Packs

@@ -1,4 +1,4 @@
-using Assets.Game.World;
+using Assets.Game;
 using Assets.Helpers;
 using Assets.Helpers.Contracts;
 using Assets.Packs;

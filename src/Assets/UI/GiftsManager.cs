@@ -1,6 +1,6 @@
-using Assets.Game.World;
+using Assets.Game; using static Assets.Game.World;
 using Assets.Helpers;
-using Assets.Helpers.SecurePrefs;
+using static Assets.Helpers.SecurePrefs;
 using Assets.UI.Base;
 using System;
 using UnityEngine;

@@ -8,7 +8,7 @@ using Assets.UI.Controls;
 using Assets.Game;
 using Assets.Helpers.Contracts;
 using Assets.Helpers;
-using Assets.Helpers.SecurePrefs;
+using static Assets.Helpers.SecurePrefs;
 
 namespace Assets.UI
 {

@@ -1,10 +1,5 @@
 using System;
 using Assets.Game;
-using Assets.Game.FoodFop;
-using Assets.Game.FoodFop.Engine;
-using Assets.Game.FoodFop.Engine.Control;
-using Assets.Game.FoodFop.Enums;
-using Assets.Game.FoodFop.Gui;
 using Assets.Helpers;
 using Assets.Packs;
 using Assets.UI.Base;

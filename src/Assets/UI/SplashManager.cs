@@ -1,12 +1,6 @@
 using System;
 using Assets.Game;
 using Assets.Game.Enums;
-using Assets.Game.FoodFop;
-using Assets.Game.FoodFop.Core;
-using Assets.Game.FoodFop.Engine;
-using Assets.Game.FoodFop.Engine.Control;
-using Assets.Game.FoodFop.Enums;
-using Assets.Game.FoodFop.Map;
 using Assets.Helpers;
 using Assets.Packs;
 using Assets.UI.Base;

@@ -9,7 +9,7 @@ using UnityEngine;
 
 using Assets.Helpers;
 using Assets.Helpers.Contracts;
-using Assets.Helpers.SecurePrefs;
+using static Assets.Helpers.SecurePrefs;
 
 namespace Assets.Game.Levels
 {

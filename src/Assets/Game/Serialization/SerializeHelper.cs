@@ -4,7 +4,7 @@ namespace Assets.Game.Serialization
 {
     public static class SerializeHelper
     {
-        public static byte[] Serialize<T>(T value) where T : ISerialize
+        public static byte[] Serialize<T>(this T value) where T : ISerialize
         {
             var writer = new PropertyWriter();
             writer.Write(0, value);
@@ -18,7 +18,7 @@ namespace Assets.Game.Serialization
             return writer.ToArray();
         }
 
-        public static T DeSerializeOne<T>(byte[] bytes) where T : ISerialize, new()
+        public static T DeSerializeOne<T>(this byte[] bytes) where T : ISerialize, new()
         {
             return DeSerialize<T>(bytes)[0];
         }

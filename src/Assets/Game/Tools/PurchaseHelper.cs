@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Assets.Helpers.SecurePrefs;
+using static Assets.Helpers.SecurePrefs;
 using Assets.UI;
 using Assets.UI.Enums;
 using System;

@@ -1,6 +1,6 @@
-using Assets.Game.World;
+using Assets.Game;
 using Assets.Helpers;
-using Assets.Helpers.SecurePrefs;
+using static Assets.Helpers.SecurePrefs;
 using Assets.Packs;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,4 @@
-using Assets.Game.World;
+using static Assets.Game.World;
 using Assets.Helpers;
 using Assets.UI.Enums;
 using UnityEngine;

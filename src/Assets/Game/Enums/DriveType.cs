@@ -1,0 +1,8 @@
+namespace Assets.Game.Enums
+{
+    public enum DriveType
+    {
+        Phone,
+        Tablet
+    }
+}

@@ -1,0 +1,9 @@
+namespace Assets.Game.Enums
+{
+    public enum LeaderBoardType
+    {
+        Coins,
+        Points,
+        Stars
+    }
+}
