@@ -232,10 +232,10 @@ namespace Host
                 Off("Selected", Button(name, language, typeof(SelectedControl)), typeof(Image));
             Buttons(language, "BackButton");
 
-            // ---- GUI_Settings: the settings manager (sound, music, digit balls, language, cloud)
-            // ---- is added here later; for now the form only has its back button.
-            var settings = Form(canvas, "GUI_Settings");
-            Buttons(settings, "BackButton");
+            var settings = Form(canvas, "GUI_Settings", typeof(SettingsManager));
+            foreach (var name in new[] { "SoundButton", "MusicButton", "DigitsBallsButton" }) // on/off toggles
+                Fill(Button(name, settings, typeof(StatesControl)).GetComponent<StatesControl>()); // StateOn, StateOff
+            Buttons(settings, "LanguageButton", "CloudButton", "BackButton");
 
             var store = Form(canvas, "GUI_Store", typeof(StoreManager));
             foreach (PurchaseType type in Enum.GetValues(typeof(PurchaseType)))
