@@ -47,7 +47,9 @@ namespace Host
             Obj("ElectricityChildBall", emptyBall.transform, typeof(ParticleSystem));
             Obj("BombChildBall", emptyBall.transform, typeof(ParticleSystem));
             for (int i = 1; i <= 4; i++) Obj("NextBall" + i, cam, typeof(SpriteRenderer));
-            Obj("Roof", cam); // TODO: the roof collider is added here later (placed by OrientationManager)
+            var roof = Obj("Roof", cam, typeof(BoxCollider2D), typeof(RoofScript)).GetComponent<BoxCollider2D>();
+            roof.isTrigger = true; // placed by OrientationManager half a ball below the launcher:
+            roof.size = new Vector2(400, 1); // a board ball reaching it ends the game (RoofScript)
             foreach (var name in new[] { "WallL", "WallR", "Cover" })
                 Obj(name, cam, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>().enabled = false;
 
