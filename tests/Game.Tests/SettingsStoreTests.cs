@@ -1,5 +1,7 @@
 using System.Linq;
 using Assets.Game;
+using Assets.Helpers;
+using Assets.Helpers.Contracts;
 using Assets.UI.Controls;
 using Host;
 using UnityEngine;
@@ -38,6 +40,36 @@ namespace Game.Tests
                 Assert.True(game.Click("SettingsButton"));
                 Assert.True(game.Click("CloudButton"));
                 Assert.Equal("GUI_Cloud", Session.OpenForm().name);
+            }, data);
+        }
+
+        [Fact]
+        public void CloudSavesCoinsAndStarsAndRestoresThemAfterARestart()
+        {
+            var data = Isolated.NewDataFolder();
+            Isolated.Run(() =>
+            {
+                SecurePrefs.SecureItems.ChangeCoins(300);
+                GameCenterHelper.SaveStarsCount(3, HardMode.Easy, 0, 3);
+                var game = StartToMenu();
+                Assert.True(game.Click("SettingsButton"));
+                Assert.True(game.Click("CloudButton"));
+                Assert.Equal("Cloud empty", TextOf("GUI_Cloud/CloudText"));
+                Assert.True(game.Click("SaveButton"));
+                Assert.Equal("Data saved", TextOf("GUI_Cloud/CloudText"));
+            }, data);
+            Isolated.Run(() =>
+            {
+                SecurePrefs.SecureItems.ChangeCoins(5);
+                GameCenterHelper.SaveStarsCount(3, HardMode.Easy, 0, 0);
+                var game = StartToMenu();
+                Assert.True(game.Click("SettingsButton"));
+                Assert.True(game.Click("CloudButton"));
+                Assert.EndsWith("\r\nCoins\r\n300", TextOf("GUI_Cloud/CloudText"));
+                Assert.True(game.Click("RestoreButton"));
+                Assert.Equal("Data restored", TextOf("GUI_Cloud/CloudText"));
+                Assert.Equal(300, GameCenterHelper.GetCoins());
+                Assert.Equal(3, GameCenterHelper.GetStarsCount(3, HardMode.Easy, 0));
             }, data);
         }
 

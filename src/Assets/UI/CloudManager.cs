@@ -35,17 +35,35 @@ namespace Assets.UI
             _cloudText = gameObject.transform.FindChild("CloudText").GetComponent<Text>();
             // Stays until a load callback replaces it.
             _cloudText.text = "Connecting ...";
+            LoadData();
         }
         void LoadData()
         {
             try
             {
+                GooglePlaySavedGamesManager.ActionGameSaveLoaded -= OnSnapshotLoaded;
+                GooglePlaySavedGamesManager.ActionGameSaveLoaded += OnSnapshotLoaded;
+                GooglePlaySavedGamesManager.Instance.LoadSpanshotByName("0");
+                GooglePlaySavedGamesManager.Instance.LoadSpanshotByName("1");
             }
             catch
             {
                 ErrorData();
             }
         }
+        /// <summary>
+        /// Snapshots are named after their slot.
+        /// </summary>
+        void OnSnapshotLoaded(GP_SpanshotLoadResult result)
+        {
+            OnStateLoaded(result.IsSucceeded, int.Parse(result.Snapshot.Name), result.Snapshot.bytes);
+        }
+
+        void OnSnapshotSaved(GP_SpanshotLoadResult result)
+        {
+            OnStateSaved(result.IsSucceeded, int.Parse(result.Snapshot.Name));
+        }
+
         public void OnStateSaved(bool success, int slot)
         {
             if (success)
@@ -257,6 +275,11 @@ namespace Assets.UI
                             {
                                 _signature = Convert.FromBase64String(ObscuredPrefs.GetString("Signature"));
                             }
+
+                            GooglePlaySavedGamesManager.ActionGameSaveResult -= OnSnapshotSaved;
+                            GooglePlaySavedGamesManager.ActionGameSaveResult += OnSnapshotSaved;
+                            GooglePlaySavedGamesManager.Instance.CreateNewSnapshot("0", "Levels", null, _loadBytes, 0);
+                            GooglePlaySavedGamesManager.Instance.CreateNewSnapshot("1", "Signature", null, _signature, 0);
                         }
                         catch
                         {
