@@ -376,7 +376,7 @@ public static class GameCenterHelper
     {
         // Day number is whole days since DateTime.MinValue in local time, so it rolls over at
         // local midnight.
-        var dayNumber = Convert.ToInt32((DateTime.Now - DateTime.MinValue).TotalDays);
+        var dayNumber = (int)(DateTime.Now - DateTime.MinValue).TotalDays;
         AddCoins(coins);
         ObscuredPrefs.SetInt(DayGiftKey, dayNumber);
         ObscuredPrefs.Save();

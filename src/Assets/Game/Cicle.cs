@@ -516,6 +516,7 @@ namespace Assets.Game
                 BallContainer.CreateNew();
             }
             World.StaticRenderer.EnableNextBalls();
+            World.Gui.SetGiftExistsButtonVisible(QuestHelper.CompletedCount > 0);
 
             AdHelper.ShowInterstetial();
         }

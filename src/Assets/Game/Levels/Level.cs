@@ -32,7 +32,7 @@ namespace Assets.Game.Levels
 
             if (isInfinity)
             {
-                level = Math.Min((int)Mode, 192);
+                level = Math.Min(level, 192);
             }
 
             Level = level;
@@ -305,7 +305,7 @@ namespace Assets.Game.Levels
 
             for (int i = 0; i < floorCount; i++)
             {
-                var count = i % 2 == 1 ? 6 : 7;
+                var count = i % 2 == 1 ? BallCount - 1 : BallCount;
                 var row = new List<BallType?>();
 
                 for (int j = 0; j < count; j++)
