@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using Assets.Game;
 using Host;
 using UnityEngine;
@@ -16,9 +18,38 @@ namespace Game.Tests
             return game;
         }
 
+        internal static GameObject Child(string path)
+        {
+            return World.Gui.Canvas.transform.FindChild(path).gameObject;
+        }
+
         internal static string TextOf(string path)
         {
-            return World.Gui.Canvas.transform.FindChild(path).GetComponent<Text>().text;
+            return Child(path).GetComponent<Text>().text;
+        }
+
+        internal static bool IsActive(string path)
+        {
+            return Child(path).activeSelf;
+        }
+
+        /// <summary>
+        /// What the action prints on standard output.
+        /// </summary>
+        internal static string Printed(Action action)
+        {
+            var console = Console.Out;
+            var output = new StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            return output.ToString();
         }
 
         [Fact]

@@ -161,7 +161,7 @@ namespace Assets.UI
                         // The selected level is saved only when it differs from the saved one. The
                         // third argument true is passed whenever the level or mode differs from
                         // the running game.
-                        if (_selectedLevel == _currentLevel)
+                        if (_selectedLevel == GameCenterHelper.GetCurrentLevel(PackManager.CurentPackId, _mode))
                         {                          
                             if (World.Instance.Cicle.BallContainer != null && World.Instance.Cicle.BallContainer.HardManager.Mode != _mode)
                             {
