@@ -414,6 +414,9 @@ public class Ball : MonoBehaviour
         // true as soon as result reaches count, leaving result partly filled.
         foreach (var internalJoinBall in resultsNextLoop)
         {
+            // A deeper walk may already have added this neighbour.
+            if (result.Contains(internalJoinBall.Id))
+                continue;
             result.Add(internalJoinBall.Id);
             if (result.Count >= count)
                 return true;

@@ -843,7 +843,7 @@ namespace Assets.Helpers
 
         public static int ConvertToLevel(long points)
         {
-            return 1 + (Convert.ToInt32(Math.Sqrt((double)(points * 2 / HardSchemas.ScoreStep)))/4);
+            return 1 + ((int)Math.Sqrt((double)(points * 2 / HardSchemas.ScoreStep))/4);
         }
 
         public static long ConvertFromLevel(int level)

@@ -31,12 +31,11 @@ namespace Assets.Infos
 
         /// <summary>
         /// Counts down from maxType through connected same-type cells and returns 0 once that many
-        /// are found. Cells can be revisited through cycles, so the count is of visits along paths,
-        /// not distinct balls.
+        /// are found. Each cell is counted once: visited holds the cells already counted.
         /// </summary>
-        private int TypesFound(BallType type, int maxType)
+        private int TypesFound(BallType type, int maxType, HashSet<BallNode> visited)
         {
-            if (BallType == null || type != BallType.GetValueOrDefault() || BallType == null)
+            if (BallType == null || type != BallType.GetValueOrDefault() || BallType == null || !visited.Add(this))
             {
                 return maxType;
             }
@@ -45,49 +44,49 @@ namespace Assets.Infos
             {
                 return maxType;
             }
-            maxType = TL == null ? maxType : TL.TypesFound(type, maxType);
+            maxType = TL == null ? maxType : TL.TypesFound(type, maxType, visited);
 
             if (maxType == 0)
             {
                 return maxType;
             }
-            maxType = TR == null ? maxType : TR.TypesFound(type, maxType);
+            maxType = TR == null ? maxType : TR.TypesFound(type, maxType, visited);
 
             if (maxType == 0)
             {
                 return maxType;
             }
-            maxType = L == null ? maxType : L.TypesFound(type, maxType);
+            maxType = L == null ? maxType : L.TypesFound(type, maxType, visited);
 
             if (maxType == 0)
             {
                 return maxType;
             }
-            maxType = R == null ? maxType : R.TypesFound(type, maxType);
+            maxType = R == null ? maxType : R.TypesFound(type, maxType, visited);
 
             if (maxType == 0)
             {
                 return maxType;
             }
-            maxType = BL == null ? maxType : BL.TypesFound(type, maxType);
+            maxType = BL == null ? maxType : BL.TypesFound(type, maxType, visited);
 
             if (maxType == 0)
             {
                 return maxType;
             }
-            maxType = BR == null ? maxType : BR.TypesFound(type, maxType);
+            maxType = BR == null ? maxType : BR.TypesFound(type, maxType, visited);
 
             return maxType;
         }
 
         /// <summary>
-        /// Accepts the type only if fewer than 3 same-type visits are reached from this cell. On
+        /// Accepts the type only if fewer than 3 same-type cells are reached from this cell. On
         /// failure the type stays set and the caller draws again.
         /// </summary>
         public bool TrySetBallType(BallType type)
         {
             BallType = type;
-            var find = TypesFound(type, 3);
+            var find = TypesFound(type, 3, new HashSet<BallNode>());
 
             return find > 0;
         }
@@ -175,11 +174,11 @@ namespace Assets.Infos
                             {
                                 Nodes[x2, y - 1].BR = node;
                             }
-                            // At the last column x2+1 goes past the array and throws.
-                            node.TR = Nodes[x2 + 1, y - 1];
-                            if (Nodes[x2 + 1, y - 1] != null)
+                            // The last column has no upper right neighbour.
+                            node.TR = x2 + 1 < Nodes.GetLength(0) ? Nodes[x2 + 1, y - 1] : null;
+                            if (node.TR != null)
                             {
-                                Nodes[x2 + 1, y - 1].BL = node;
+                                node.TR.BL = node;
                             }
                         }
                     }
