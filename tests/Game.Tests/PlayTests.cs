@@ -6,6 +6,7 @@ using Assets;
 using Assets.Game;
 using Assets.Helpers;
 using Assets.Helpers.Contracts;
+using CodeStage.AntiCheat.ObscuredTypes;
 using Host;
 using UnityEngine;
 using UnityEngine.UI;
@@ -298,6 +299,34 @@ namespace Game.Tests
                 var max = World.Instance.Cicle.BallContainer.HardManager.MaxSeconds;
                 Assert.InRange(left, max - int.Parse(expected[1]) - 2, max - int.Parse(expected[1]));
                 Assert.Empty(Engine.Errors);
+            }, data);
+        }
+
+        [Fact]
+        public void ASavedGameThatFailsToLoadLeavesNoBallBehindAndAFreshGameStarts()
+        {
+            var data = Isolated.NewDataFolder();
+            Isolated.Run(() =>
+            {
+                var game = StartToMenu();
+                Assert.True(game.Click("PlayButton"));
+                game.Pause(true);
+                // The highest ball so far up that the camera cannot be placed under it.
+                var name = LevelInfo.GetSavedGameName(HardMode.Easy, 3, false);
+                var info = new SaveInfo();
+                info.Deserialize(new BinaryReader(new MemoryStream(Convert.FromBase64String(ObscuredPrefs.GetString(name)))));
+                info.Balls[info.Balls.Count - 1].Y = float.MaxValue;
+                var saved = new MemoryStream();
+                info.Serialize(new BinaryWriter(saved));
+                ObscuredPrefs.SetString(name, Convert.ToBase64String(saved.ToArray()));
+                ObscuredPrefs.Save();
+            }, data);
+            Isolated.Run(() =>
+            {
+                var game = StartToMenu();
+                Assert.True(game.Click("PlayButton"));
+                Assert.Equal(26, World.Balls.Count);
+                Assert.Equal(26, UnityEngine.Object.FindObjectsOfType<Ball>().Count(b => b.Renderer.enabled));
             }, data);
         }
     }
