@@ -1,6 +1,7 @@
 using Assets.Game;
 using Assets.Helpers;
 using Assets.Helpers.Contracts;
+using Assets.Packs;
 using CodeStage.AntiCheat.ObscuredTypes;
 using Host;
 using UnityEngine;
@@ -24,14 +25,20 @@ namespace Game.Tests
             var game = StartToMenu();
             Assert.True(game.Click("KittensButton"));
             Assert.Equal("GUI_Kittens", Session.OpenForm().name);
+            game.Wait(0.1);
+            Assert.All(Child("GUI_Kittens").GetComponentsInChildren<Text>(true), t => Assert.Same(PackManager.Factory.MainFont, t.font));
+            // The popup sits off centre; its images keep their own x.
+            Child("GUI_Kittens/Booble").transform.localPosition = new Vector3(40, 0);
             Assert.True(game.Click("Kitten_0"));
             Assert.True(IsActive("GUI_Kittens/Booble"));
             Assert.False(IsActive("GUI_Kittens/Booble/SellKittensButton"));
+            Assert.Equal(new Vector3(0, -50), Child("GUI_Kittens/Booble/Images").transform.localPosition);
             Assert.True(game.Click("BoobleClose"));
             Assert.False(IsActive("GUI_Kittens/Booble"));
 
             Assert.True(game.Click("Kitten_5"));
             Assert.Equal("Take $50", TextOf("GUI_Kittens/Booble/SellKittensButton/Text"));
+            Assert.Equal(Vector3.zero, Child("GUI_Kittens/Booble/Images").transform.localPosition);
             game.Tap(240, 400);
             Assert.True(IsActive("GUI_Kittens/Booble"));
             game.Tap(240, 790);

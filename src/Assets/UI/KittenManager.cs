@@ -203,7 +203,7 @@ namespace Assets.UI
             if (SecurePrefs.HasAllFlag(SecurePrefs.SecureItems.Kittens[kittenIndex]))
             {
                 var blob = _blob.transform.FindChild("Images");
-                blob.localPosition = new Vector2(blob.position.x, 0f);
+                blob.localPosition = new Vector2(blob.localPosition.x, 0f);
                 var rt = _blob.GetComponent<RectTransform>();
                 rt.sizeDelta = new Vector2(500f, 460f);
 
@@ -213,7 +213,7 @@ namespace Assets.UI
             else
             {         
                 var blob = _blob.transform.FindChild("Images");
-                blob.localPosition = new Vector2(blob.position.x, -50);
+                blob.localPosition = new Vector2(blob.localPosition.x, -50);
                 var rt = _blob.GetComponent<RectTransform>();
                 rt.sizeDelta = new Vector2(500, 400);
 

@@ -1,4 +1,5 @@
 using Assets.Helpers;
+using Assets.Packs;
 using SmartLocalization;
 using System;
 using UnityEngine;
@@ -77,7 +78,8 @@ namespace Assets.UI
 
         public void RefreshLabels()
         {
-            Font font = null;
+            // English, Russian and Polish all use the main font.
+            Font font = PackManager.Factory.MainFont;
             try
             {
                 // Includes inactive children. Each label's object name is its translation key, and
