@@ -258,8 +258,10 @@ namespace Assets.Helpers
                 GooglePlaySavedGamesManager.ActionGameSaveResult += ActionGameSaveResult;
                 GooglePlaySavedGamesManager.Instance.CreateNewSnapshot(name, time, screenshotTest, GetSavedData(), playedTime);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Debug.Log(ex.Message);
+                AndroidMessage.Create("Google Play Services", "Service Temporarily Unavailable");
                 return;
             }
         }

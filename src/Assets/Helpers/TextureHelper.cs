@@ -11,18 +11,18 @@ namespace Assets.Helpers
     {
         /// <summary>
         /// Stacks texture2 above texture with a transparent yOffset gap. Example: heights 40 and 30
-        /// with yOffset 10 give a 70 pixel tall result as wide as the wider input.
+        /// with yOffset 10 give a 70 pixel tall result as wide as the wider input, texture2 counting
+        /// the 2 pixels it is drawn to the right.
         /// </summary>
         public static Texture2D GlueTextures(int yOffset, Texture2D texture, Texture2D texture2)
         {
-            var w = Math.Max(texture.width, texture2.width);
+            var w = Math.Max(texture.width, texture2.width + 2);
             var h = texture.height + yOffset + texture2.height;
 
             var result = CreateTexture(w, h);
 
             Draw(result, texture, new Rect(0, 0, texture.width, texture.height), null, 0, 0);
-            // Drawn 2 pixels right, so if texture2 is the wider one SetPixels would run 2 pixels
-            // past the result's width.
+            // Drawn 2 pixels right; the result's width leaves room for that.
             Draw(result, texture2, new Rect(0, 0, texture2.width, texture2.height), null, 2, texture.height + yOffset);
 
             result.Apply();
@@ -119,8 +119,9 @@ namespace Assets.Helpers
 
             for (var i = 0; i < pixels.Length; i++)
             {
-                var x = (int)(i / fillRectangle.width) % brush.width;
-                var y = (int)(i - (x * fillRectangle.width)) % brush.height;
+                // Row and column in the clipped block, wrapped to the transposed brush.
+                var x = (int)(i / w) % brush.width;
+                var y = (int)(i % w) % brush.height;
                 var color = brushColors[x + (brush.width * y)];
 
                 // Lowers every channel by the smallest one so the tint keeps its hue with less
@@ -131,15 +132,14 @@ namespace Assets.Helpers
                     c -= 0.17647058823529411764705882352941f;
                 }
 
-                // fillColor is reassigned inside the loop, so later pixels see the already reduced
-                // color; after the first pass c tends to 0 or the 0.176 floor.
-                fillColor = new Color(fillColor.r - c, fillColor.g - c, fillColor.b - c, fillColor.a);
+                var tint = new Color(fillColor.r - c, fillColor.g - c, fillColor.b - c, fillColor.a);
 
-                color = Color.Lerp(color, fillColor, color.a);
+                color = Color.Lerp(color, tint, color.a);
                 pixels[i] = Color.Lerp(pixels[i], color, color.a);
             }
 
             destinationTexture.SetPixels((int)fillRectangle.x, (int)fillRectangle.y, (int)w, (int)h, pixels);
+            UnityEngine.Object.Destroy(brush);
         }
 
         /// <summary>

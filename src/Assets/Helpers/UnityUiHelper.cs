@@ -214,7 +214,7 @@ namespace Assets.Helpers
         {
             try
             {
-                foreach (var component in obj.GetComponentsInChildren<Button>())
+                foreach (var component in obj.GetComponentsInChildren<Button>(true))
                 {
                     component.onClick.RemoveAllListeners();
                 }

@@ -20,7 +20,7 @@ namespace Assets.Game.Serialization
 
         public static T DeSerializeOne<T>(this byte[] bytes) where T : ISerialize, new()
         {
-            return DeSerialize<T>(bytes)[0];
+            return new PropertyReader(bytes).Read<T>(0);
         }
 
         public static List<T> DeSerialize<T>(byte[] bytes) where T : ISerialize, new()

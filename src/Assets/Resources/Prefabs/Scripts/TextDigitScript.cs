@@ -54,7 +54,7 @@ namespace Assets.Resources.Prefabs.Scripts{
             // Once 1500 ms have passed since Force, ClearDigits resets the lock, so the result is
             // false in that same call.
             if (_isLocked) {
-                if ((DateTime.Now - BeginForce).TotalMilliseconds >= 1500){
+                if ((now - BeginForce).TotalMilliseconds >= 1500){
                     ClearDigits();
                 }
             }
