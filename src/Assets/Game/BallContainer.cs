@@ -195,12 +195,9 @@ namespace Assets.Game {
                 }
             }
             catch (Exception ex) {
-                // A save that fails to decode or apply leaves no partly built balls behind. The
-                // caller gets false and can start a fresh game.
-                foreach (var ball in World.Balls.Values.ToList()) {
-                    ball.DefaultDestroyBall(false);
-                }
-                World.Balls.Clear();
+                // A save that fails to decode or apply leaves no partly built balls, rows, joints
+                // or chains behind. The caller gets false and can start a fresh game.
+                Dispose();
                 Debug.Log(ex.Message);
                 return false;
             }

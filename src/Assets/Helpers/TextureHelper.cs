@@ -117,22 +117,22 @@ namespace Assets.Helpers
 
             var pixels = destinationTexture.GetPixels((int)fillRectangle.x, (int)fillRectangle.y, (int)w, (int)h);
 
+            // Lowers every channel by the smallest one so the tint keeps its hue with less grey.
+            // When that minimum is above 0.176 (45/255), 0.176 of it is left in.
+            var c = Math.Min(fillColor.r, Math.Min(fillColor.g, fillColor.b));
+            if (c > 0.17647058823529411764705882352941f)
+            {
+                c -= 0.17647058823529411764705882352941f;
+            }
+
+            var tint = new Color(fillColor.r - c, fillColor.g - c, fillColor.b - c, fillColor.a);
+
             for (var i = 0; i < pixels.Length; i++)
             {
                 // Row and column in the clipped block, wrapped to the transposed brush.
                 var x = (int)(i / w) % brush.width;
                 var y = (int)(i % w) % brush.height;
                 var color = brushColors[x + (brush.width * y)];
-
-                // Lowers every channel by the smallest one so the tint keeps its hue with less
-                // grey. When that minimum is above 0.176 (45/255), 0.176 of it is left in.
-                var c = Math.Min(fillColor.r, Math.Min(fillColor.g, fillColor.b));
-                if (c > 0.17647058823529411764705882352941f)
-                {
-                    c -= 0.17647058823529411764705882352941f;
-                }
-
-                var tint = new Color(fillColor.r - c, fillColor.g - c, fillColor.b - c, fillColor.a);
 
                 color = Color.Lerp(color, tint, color.a);
                 pixels[i] = Color.Lerp(pixels[i], color, color.a);
