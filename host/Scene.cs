@@ -20,7 +20,7 @@ namespace Host
     /// <summary>
     /// The scene of the game: camera with the asset factories and the launcher, floor, event
     /// system, canvas with the HUD, mascots and every GUI_* form, and the prefabs the game copies.
-    /// Names and children are the ones the game's code looks up (JOBS.md section 2).
+    /// Names and children are the ones the game's code looks up.
     /// </summary>
     public static class Scene
     {
@@ -109,7 +109,7 @@ namespace Host
                     if (type != MascotType.None) Off(pack + "_" + type, mascots, typeof(Image), typeof(Button));
         }
 
-        /// <summary>Every GUI_* form, inactive, with its manager on the root (JOBS.md section 2, form table).</summary>
+        /// <summary>Every GUI_* form, inactive, with its manager on the root.</summary>
         private static void BuildForms(Transform canvas)
         {
             var splash = Form(canvas, "GUI_Splash", typeof(SplashManager));
