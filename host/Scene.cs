@@ -136,7 +136,7 @@ namespace Host
             Label("BuyDescription", Button("Buy", blob));
 
             var selectLevel = Form(canvas, "GUI_SelectLevel", typeof(LevelSelectorManager));
-            for (int i = 1; i <= 12; i++)
+            for (int i = 1; i <= LevelSelectorManager.LevelOnPage; i++)
             {
                 var level = Button("Level" + i, selectLevel, typeof(LevelButton), typeof(SelectedControl));
                 Label("Level", level, i.ToString());

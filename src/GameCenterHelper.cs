@@ -8,6 +8,7 @@ using Assets.Helpers.Contracts;
 using static Assets.Helpers.SecurePrefs;
 using Assets.Packs;
 using Assets.UI.Enums;
+using Assets.UI;
 
 using CodeStage.AntiCheat.ObscuredTypes;
 
@@ -460,7 +461,7 @@ public static class GameCenterHelper
     public static int GetFirstNotPlayed(int packId, HardMode mode)
     {
         var levels = GetStarsCount(packId, mode);
-        for (var i = 0; i < 192; i++)
+        for (var i = 0; i < LevelSelectorManager.LevelCount; i++)
         {
             if (levels[i] == 0)
             {
@@ -478,7 +479,7 @@ public static class GameCenterHelper
     {
         var levels = GetStarsCount(packId, mode);
         var count = 0;
-        for (var i = 0; i < 192; i++)
+        for (var i = 0; i < LevelSelectorManager.LevelCount; i++)
         {
             if (levels[i] == 3)
             {
@@ -486,7 +487,7 @@ public static class GameCenterHelper
             }
         }
 
-        return Math.Min(192, count);
+        return Math.Min(LevelSelectorManager.LevelCount, count);
     }
 
     public static int GetLevelsStars(int packId, HardMode mode)
@@ -516,8 +517,8 @@ public static class GameCenterHelper
             return;
         }
 
-        var result = new byte[192];
-        for (var i = 0; i < 192; i++)
+        var result = new byte[LevelSelectorManager.LevelCount];
+        for (var i = 0; i < LevelSelectorManager.LevelCount; i++)
         {
             result[i] = (byte)GetObsoleteStarsCount(packId, mode, i);
         }
@@ -553,7 +554,7 @@ public static class GameCenterHelper
         var key = LevelInfo.GetStarsModeName(packId, mode);
         // Always asks for a 192-byte array, so callers index it directly with level numbers 0 to
         // 191.
-        return ObscuredPrefs.GetByteArray(key, 0, 192);
+        return ObscuredPrefs.GetByteArray(key, 0, LevelSelectorManager.LevelCount);
     }
 
     public static void SaveStarsCount(int packId, HardMode mode, byte[] levels)
@@ -592,7 +593,7 @@ public static class GameCenterHelper
         return byteIndex + levelCount;
     }
 
-    public static List<LevelInfo> GetLevels(int packId, HardMode mode, int count = 192)
+    public static List<LevelInfo> GetLevels(int packId, HardMode mode, int count = LevelSelectorManager.LevelCount)
     {
         var firstNotPlayed = false;
         var stars = GetStarsCount(packId, mode);

@@ -4,6 +4,7 @@ using Assets.Game;
 using Assets.Helpers;
 using Assets.Helpers.Contracts;
 using Assets.Packs;
+using Assets.UI;
 using Host;
 using UnityEngine;
 using UnityEngine.UI;
@@ -44,7 +45,7 @@ namespace Game.Tests
         [Fact]
         public void TheDifficultyScreenCountsThreeStarLevelsAndPricesTheLockedModes() => Isolated.Run(() =>
         {
-            var stars = new byte[192];
+            var stars = new byte[LevelSelectorManager.LevelCount];
             for (int i = 0; i < 48; i++) stars[i] = 3;
             stars[48] = 2;
             GameCenterHelper.SaveStarsCount(3, HardMode.Easy, stars);
@@ -111,7 +112,7 @@ namespace Game.Tests
         public void TheLevelScreenPagesShowsStarsCapsTheChoiceAndPlaysOrReplaysTheChosenLevel() => Isolated.Run(() =>
         {
             // Levels 1-13 have three stars, 14 one, 15 two: 16 is the first unplayed.
-            var stars = new byte[192];
+            var stars = new byte[LevelSelectorManager.LevelCount];
             for (int i = 0; i < 13; i++) stars[i] = 3;
             stars[13] = 1;
             stars[14] = 2;

@@ -47,7 +47,7 @@ namespace Game.Tests
             Assert.True(game.Click("SellKittensButton"));
             Assert.Equal(50, GameCenterHelper.GetCoins());
             Assert.Equal("50", TextOf("Coins/CoinsCount"));
-            Assert.Equal(SecurePrefs.ItemFlag.None, SecurePrefs.SecureItems.Kittens[5]);
+            Assert.Equal(SecurePrefs.ItemFlag.None, SecurePrefs.SecureItems.Kittens[(byte)SecurePrefs.KittenType.Apache]);
             Assert.False(IsActive("GUI_Kittens/Booble"));
             Assert.False(World.Gui.Canvas.transform.FindChild("GUI_Kittens/Kittens/Kitten_5").GetComponent<Image>().enabled);
         });
@@ -111,7 +111,7 @@ namespace Game.Tests
             Assert.Equal("500", TextOf("GUI_Aspen/Booble/HospitalUpgrade/Text"));
             Assert.True(game.Click("HospitalUpgrade"));
             Assert.Equal(100, GameCenterHelper.GetCoins());
-            Assert.Equal(0, SecurePrefs.SecureItems.Staffs[1]);
+            Assert.Equal(0, SecurePrefs.SecureItems.Staffs[(byte)SecurePrefs.StuffType.Hospital]);
             Assert.True(IsActive("GUI_Aspen/Booble"));
             Assert.True(game.Click("EnvUpgrade"));
             Assert.Equal(0, GameCenterHelper.GetCoins());

@@ -9,6 +9,7 @@ namespace Assets.Helpers
     using Assets.Game.Tools;
     using Assets.Helpers.Contracts;
 
+    using Assets.UI;
     using CodeStage.AntiCheat.ObscuredTypes;
 
     using UnityEngine;
@@ -196,22 +197,22 @@ namespace Assets.Helpers
                     {
                         // Each call reads the star bytes for one pack and mode and returns the
                         // offset where the next one starts.
-                        cur = GameCenterHelper.SaveNextStarsFromBytes(i, HardMode.Easy, 192, cur, bytes);
+                        cur = GameCenterHelper.SaveNextStarsFromBytes(i, HardMode.Easy, LevelSelectorManager.LevelCount, cur, bytes);
                     }
 
                     for (int i = 0; i < 4; i++)
                     {
-                        cur = GameCenterHelper.SaveNextStarsFromBytes(i, HardMode.Medium, 192, cur, bytes);
+                        cur = GameCenterHelper.SaveNextStarsFromBytes(i, HardMode.Medium, LevelSelectorManager.LevelCount, cur, bytes);
                     }
 
                     for (int i = 0; i < 4; i++)
                     {
-                        cur = GameCenterHelper.SaveNextStarsFromBytes(i, HardMode.Hard, 192, cur, bytes);
+                        cur = GameCenterHelper.SaveNextStarsFromBytes(i, HardMode.Hard, LevelSelectorManager.LevelCount, cur, bytes);
                     }
 
                     for (int i = 0; i < 4; i++)
                     {
-                        cur = GameCenterHelper.SaveNextStarsFromBytes(i, HardMode.NightMare, 192, cur, bytes);
+                        cur = GameCenterHelper.SaveNextStarsFromBytes(i, HardMode.NightMare, LevelSelectorManager.LevelCount, cur, bytes);
                     }
 
                     if (data.Signature != null)
@@ -281,22 +282,22 @@ namespace Assets.Helpers
             bytes.AddRange(BitConverter.GetBytes(DateTime.Now.Ticks));
             bytes.AddRange(BitConverter.GetBytes(GameCenterHelper.GetCoins()));
 
-            var level = GameCenterHelper.GetLevels(0, HardMode.Easy, 192);
-            level.AddRange(GameCenterHelper.GetLevels(1, HardMode.Easy, 192));
-            level.AddRange(GameCenterHelper.GetLevels(2, HardMode.Easy, 192));
-            level.AddRange(GameCenterHelper.GetLevels(3, HardMode.Easy, 192));
-            level.AddRange(GameCenterHelper.GetLevels(0, HardMode.Medium, 192));
-            level.AddRange(GameCenterHelper.GetLevels(1, HardMode.Medium, 192));
-            level.AddRange(GameCenterHelper.GetLevels(2, HardMode.Medium, 192));
-            level.AddRange(GameCenterHelper.GetLevels(3, HardMode.Medium, 192));
-            level.AddRange(GameCenterHelper.GetLevels(0, HardMode.Hard, 192));
-            level.AddRange(GameCenterHelper.GetLevels(1, HardMode.Hard, 192));
-            level.AddRange(GameCenterHelper.GetLevels(2, HardMode.Hard, 192));
-            level.AddRange(GameCenterHelper.GetLevels(3, HardMode.Hard, 192));
-            level.AddRange(GameCenterHelper.GetLevels(0, HardMode.NightMare, 192));
-            level.AddRange(GameCenterHelper.GetLevels(1, HardMode.NightMare, 192));
-            level.AddRange(GameCenterHelper.GetLevels(2, HardMode.NightMare, 192));
-            level.AddRange(GameCenterHelper.GetLevels(3, HardMode.NightMare, 192));
+            var level = GameCenterHelper.GetLevels(0, HardMode.Easy, LevelSelectorManager.LevelCount);
+            level.AddRange(GameCenterHelper.GetLevels(1, HardMode.Easy, LevelSelectorManager.LevelCount));
+            level.AddRange(GameCenterHelper.GetLevels(2, HardMode.Easy, LevelSelectorManager.LevelCount));
+            level.AddRange(GameCenterHelper.GetLevels(3, HardMode.Easy, LevelSelectorManager.LevelCount));
+            level.AddRange(GameCenterHelper.GetLevels(0, HardMode.Medium, LevelSelectorManager.LevelCount));
+            level.AddRange(GameCenterHelper.GetLevels(1, HardMode.Medium, LevelSelectorManager.LevelCount));
+            level.AddRange(GameCenterHelper.GetLevels(2, HardMode.Medium, LevelSelectorManager.LevelCount));
+            level.AddRange(GameCenterHelper.GetLevels(3, HardMode.Medium, LevelSelectorManager.LevelCount));
+            level.AddRange(GameCenterHelper.GetLevels(0, HardMode.Hard, LevelSelectorManager.LevelCount));
+            level.AddRange(GameCenterHelper.GetLevels(1, HardMode.Hard, LevelSelectorManager.LevelCount));
+            level.AddRange(GameCenterHelper.GetLevels(2, HardMode.Hard, LevelSelectorManager.LevelCount));
+            level.AddRange(GameCenterHelper.GetLevels(3, HardMode.Hard, LevelSelectorManager.LevelCount));
+            level.AddRange(GameCenterHelper.GetLevels(0, HardMode.NightMare, LevelSelectorManager.LevelCount));
+            level.AddRange(GameCenterHelper.GetLevels(1, HardMode.NightMare, LevelSelectorManager.LevelCount));
+            level.AddRange(GameCenterHelper.GetLevels(2, HardMode.NightMare, LevelSelectorManager.LevelCount));
+            level.AddRange(GameCenterHelper.GetLevels(3, HardMode.NightMare, LevelSelectorManager.LevelCount));
 
             for (int i = 0; i < level.Count; i++)
             {

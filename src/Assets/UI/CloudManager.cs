@@ -171,26 +171,26 @@ namespace Assets.UI
                         {
                             for (byte i = 0; i < 4; i++)
                             {
-                                prefix = GameCenterHelper.SaveNextStarsFromBytes(i, HardMode.Easy, 192, prefix, _loadBytes);
+                                prefix = GameCenterHelper.SaveNextStarsFromBytes(i, HardMode.Easy, LevelSelectorManager.LevelCount, prefix, _loadBytes);
                             }
                         }
                         else
                         {
                             for (byte i = 0; i < 4; i++)
                             {
-                                prefix = GameCenterHelper.SaveNextStarsFromBytes(i, HardMode.Easy, 192, prefix, _loadBytes);
+                                prefix = GameCenterHelper.SaveNextStarsFromBytes(i, HardMode.Easy, LevelSelectorManager.LevelCount, prefix, _loadBytes);
                             }
                             for (byte i = 0; i < 4; i++)
                             {
-                                prefix = GameCenterHelper.SaveNextStarsFromBytes(i, HardMode.Medium, 192, prefix, _loadBytes);
+                                prefix = GameCenterHelper.SaveNextStarsFromBytes(i, HardMode.Medium, LevelSelectorManager.LevelCount, prefix, _loadBytes);
                             }
                             for (byte i = 0; i < 4; i++)
                             {
-                                prefix = GameCenterHelper.SaveNextStarsFromBytes(i, HardMode.Hard, 192, prefix, _loadBytes);
+                                prefix = GameCenterHelper.SaveNextStarsFromBytes(i, HardMode.Hard, LevelSelectorManager.LevelCount, prefix, _loadBytes);
                             }
                             for (byte i = 0; i < 4; i++)
                             {
-                                prefix = GameCenterHelper.SaveNextStarsFromBytes(i, HardMode.NightMare, 192, prefix, _loadBytes);
+                                prefix = GameCenterHelper.SaveNextStarsFromBytes(i, HardMode.NightMare, LevelSelectorManager.LevelCount, prefix, _loadBytes);
                             }
                         }
                         
@@ -239,25 +239,25 @@ namespace Assets.UI
                             listOfdata.AddRange(BitConverter.GetBytes(DateTime.Now.Ticks));
                             listOfdata.AddRange(BitConverter.GetBytes(GameCenterHelper.GetCoins()));
 
-                            var levels = GameCenterHelper.GetLevels(0, HardMode.Easy, 192);
-                            levels.AddRange(GameCenterHelper.GetLevels(1, HardMode.Easy, 192));
-                            levels.AddRange(GameCenterHelper.GetLevels(2, HardMode.Easy, 192));
-                            levels.AddRange(GameCenterHelper.GetLevels(3, HardMode.Easy, 192));
+                            var levels = GameCenterHelper.GetLevels(0, HardMode.Easy, LevelSelectorManager.LevelCount);
+                            levels.AddRange(GameCenterHelper.GetLevels(1, HardMode.Easy, LevelSelectorManager.LevelCount));
+                            levels.AddRange(GameCenterHelper.GetLevels(2, HardMode.Easy, LevelSelectorManager.LevelCount));
+                            levels.AddRange(GameCenterHelper.GetLevels(3, HardMode.Easy, LevelSelectorManager.LevelCount));
 
-                            levels.AddRange(GameCenterHelper.GetLevels(0, HardMode.Medium, 192));
-                            levels.AddRange(GameCenterHelper.GetLevels(1, HardMode.Medium, 192));
-                            levels.AddRange(GameCenterHelper.GetLevels(2, HardMode.Medium, 192));
-                            levels.AddRange(GameCenterHelper.GetLevels(3, HardMode.Medium, 192));
+                            levels.AddRange(GameCenterHelper.GetLevels(0, HardMode.Medium, LevelSelectorManager.LevelCount));
+                            levels.AddRange(GameCenterHelper.GetLevels(1, HardMode.Medium, LevelSelectorManager.LevelCount));
+                            levels.AddRange(GameCenterHelper.GetLevels(2, HardMode.Medium, LevelSelectorManager.LevelCount));
+                            levels.AddRange(GameCenterHelper.GetLevels(3, HardMode.Medium, LevelSelectorManager.LevelCount));
 
-                            levels.AddRange(GameCenterHelper.GetLevels(0, HardMode.Hard, 192));
-                            levels.AddRange(GameCenterHelper.GetLevels(1, HardMode.Hard, 192));
-                            levels.AddRange(GameCenterHelper.GetLevels(2, HardMode.Hard, 192));
-                            levels.AddRange(GameCenterHelper.GetLevels(3, HardMode.Hard, 192));
+                            levels.AddRange(GameCenterHelper.GetLevels(0, HardMode.Hard, LevelSelectorManager.LevelCount));
+                            levels.AddRange(GameCenterHelper.GetLevels(1, HardMode.Hard, LevelSelectorManager.LevelCount));
+                            levels.AddRange(GameCenterHelper.GetLevels(2, HardMode.Hard, LevelSelectorManager.LevelCount));
+                            levels.AddRange(GameCenterHelper.GetLevels(3, HardMode.Hard, LevelSelectorManager.LevelCount));
 
-                            levels.AddRange(GameCenterHelper.GetLevels(0, HardMode.NightMare, 192));
-                            levels.AddRange(GameCenterHelper.GetLevels(1, HardMode.NightMare, 192));
-                            levels.AddRange(GameCenterHelper.GetLevels(2, HardMode.NightMare, 192));
-                            levels.AddRange(GameCenterHelper.GetLevels(3, HardMode.NightMare, 192));
+                            levels.AddRange(GameCenterHelper.GetLevels(0, HardMode.NightMare, LevelSelectorManager.LevelCount));
+                            levels.AddRange(GameCenterHelper.GetLevels(1, HardMode.NightMare, LevelSelectorManager.LevelCount));
+                            levels.AddRange(GameCenterHelper.GetLevels(2, HardMode.NightMare, LevelSelectorManager.LevelCount));
+                            levels.AddRange(GameCenterHelper.GetLevels(3, HardMode.NightMare, LevelSelectorManager.LevelCount));
 
 
 

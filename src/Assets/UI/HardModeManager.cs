@@ -118,7 +118,7 @@ namespace Assets.UI
             _modeCounts[0].text = stars + "/192";
             // The fill covers what is left, not what is done: 48 of 192 stars gives 1 - 0.25 =
             // 0.75.
-            _fillImages[0].fillAmount = 1 - (stars/192f);
+            _fillImages[0].fillAmount = 1 - (stars / (float)LevelSelectorManager.LevelCount);
 
             //Medium
             if (SecurePrefs.SecureItems.IsModeLocked(HardMode.Medium))
@@ -137,7 +137,7 @@ namespace Assets.UI
                 _modeImages[1].sprite = MediumSprite;
                 _modeImages[1].SetNativeSize();
                 _fillImages[1].enabled = true;
-                _fillImages[1].fillAmount = 1 - (stars/192f);
+                _fillImages[1].fillAmount = 1 - (stars / (float)LevelSelectorManager.LevelCount);
             }
 
             //Hard
@@ -155,7 +155,7 @@ namespace Assets.UI
                 _modeImages[2].sprite = HardSprite;
                 _modeImages[2].SetNativeSize();
                 _fillImages[2].enabled = true;
-                _fillImages[2].fillAmount = 1 - (stars/192f);
+                _fillImages[2].fillAmount = 1 - (stars / (float)LevelSelectorManager.LevelCount);
             }
 
             //NightMare
@@ -173,7 +173,7 @@ namespace Assets.UI
                 _modeImages[3].sprite = NightMareSprite;
                 _modeImages[3].SetNativeSize();
                 _fillImages[3].enabled = true;
-                _fillImages[3].fillAmount = 1 - (stars/192f);
+                _fillImages[3].fillAmount = 1 - (stars / (float)LevelSelectorManager.LevelCount);
             }
         }
 

@@ -413,7 +413,7 @@ namespace Assets.UI
             // each later mode in turn gets PayForMode and becomes _mode and the saved last mode,
             // until one with an unplayed level is found. _mode keeps the last mode tried, so the
             // following state change uses it.
-            LevelInfo levInfo = GameCenterHelper.GetLevels(PackManager.CurentPackId, _mode, 192).FirstOrDefault(p => p.IsFirstNotPlayed);
+            LevelInfo levInfo = GameCenterHelper.GetLevels(PackManager.CurentPackId, _mode, LevelSelectorManager.LevelCount).FirstOrDefault(p => p.IsFirstNotPlayed);
             if (levInfo != null)
             {
                 GameCenterHelper.SaveCurrentLevel(PackManager.CurentPackId, _mode, levInfo.Number);
@@ -429,7 +429,7 @@ namespace Assets.UI
                     SecureItems.PayForMode(nextMode, true);
                     _mode = nextMode;
                     GameCenterHelper.SaveLastHardMode(_mode);
-                    levInfo = GameCenterHelper.GetLevels(PackManager.CurentPackId, _mode, 192).FirstOrDefault(p => p.IsFirstNotPlayed);
+                    levInfo = GameCenterHelper.GetLevels(PackManager.CurentPackId, _mode, LevelSelectorManager.LevelCount).FirstOrDefault(p => p.IsFirstNotPlayed);
                     if (levInfo != null)
                     {
                         GameCenterHelper.SaveCurrentLevel(PackManager.CurentPackId, _mode, levInfo.Number);

@@ -10,6 +10,7 @@ using UnityEngine;
 using Assets.Helpers;
 using Assets.Helpers.Contracts;
 using static Assets.Helpers.SecurePrefs;
+using Assets.UI;
 
 namespace Assets.Game.Levels
 {
@@ -32,14 +33,14 @@ namespace Assets.Game.Levels
 
             if (isInfinity)
             {
-                level = Math.Min(level, 192);
+                level = Math.Min(level, LevelSelectorManager.LevelCount);
             }
 
             Level = level;
             _packId = packId;
             IsInfinity = isInfinity;
-            _rand = new System.Random(packId * 192 + level);
-            _forceRand = new System.Random(packId * 192 + level + 10000);
+            _rand = new System.Random(packId * LevelSelectorManager.LevelCount + level);
+            _forceRand = new System.Random(packId * LevelSelectorManager.LevelCount + level + 10000);
         }
 
         #endregion
@@ -100,7 +101,7 @@ namespace Assets.Game.Levels
             Mode = mode;
             Multiplier = HardSchemas.CalcMultiplier(mode);
 
-            float stepLevel = (float)Level / 192;
+            float stepLevel = (float)Level / LevelSelectorManager.LevelCount;
 
             var schemas = HardSchemas.Create(Mode);
 
@@ -192,7 +193,7 @@ namespace Assets.Game.Levels
             var levelPixel = Level;
             if (IsInfinity)
             {
-                levelPixel = World.StaticRenderer.Rand.Next(0, 192);
+                levelPixel = World.StaticRenderer.Rand.Next(0, LevelSelectorManager.LevelCount);
             }
             else
             {
@@ -261,7 +262,7 @@ namespace Assets.Game.Levels
                             if (newBall != null)
                             {
                                 if ((byte)newBall > 6)
-                                    newBall = (BallType?)((byte)0);
+                                    newBall = BallType.B1;
                             }
                         }
 
