@@ -449,14 +449,13 @@ public class ChainCollection : ISerialize
                     continue;
                 }
             }
-            var removeResult = temp.RemoveBall(id);
-            if (!removeResult) //конец потоко
+            if (!temp.RemoveBall(id)) //конец потоко
             {
                 if ( !_chains.TryGetValue(id, out temp))
                 {
                     continue;
                 }
-                removeResult =temp.RemoveBall(id);
+                temp.RemoveBall(id);
             }
             _chains.Remove(id);
             Ball ball;

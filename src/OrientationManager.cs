@@ -33,8 +33,8 @@ public class OrientationManager : MonoBehaviour
             {
                 // Pixels divided by dpi gives inches. A diagonal of 6 inches or more counts as a
                 // tablet, for example 4.8 by 3.6 in gives 6.0.
-                var screenHeight = Screen.width/(float) Screen.dpi;
-                var screenWidth = Screen.height/(float) Screen.dpi;
+                var screenHeight = Screen.width / Screen.dpi;
+                var screenWidth = Screen.height / Screen.dpi;
                 double screenDpi = Mathf.Sqrt(Mathf.Pow(screenHeight, 2) + Mathf.Pow(screenWidth, 2));
                 if (screenDpi >= 6)
                 {

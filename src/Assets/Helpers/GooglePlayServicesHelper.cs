@@ -311,8 +311,7 @@ namespace Assets.Helpers
                 Signature = new List<byte>(Convert.FromBase64String(ObscuredPrefs.GetString("Signature", null)))
             };
 
-            var data = info.Serialize();
-            return data;
+            return info.Serialize();
         }
 
         /// <summary>

@@ -677,8 +677,7 @@ namespace Assets.Helpers
 
         public static int GetImageIndex(StuffType staff)
         {
-            var staffLevel = 0;
-            staffLevel = SecureItems.Staffs[(byte) staff];
+            var staffLevel = SecureItems.Staffs[(byte) staff];
             return staffLevel - 1;
         }
 

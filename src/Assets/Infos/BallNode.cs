@@ -35,7 +35,7 @@ namespace Assets.Infos
         /// </summary>
         private int TypesFound(BallType type, int maxType, HashSet<BallNode> visited)
         {
-            if (BallType == null || type != BallType.GetValueOrDefault() || BallType == null || !visited.Add(this))
+            if (BallType != type || !visited.Add(this))
             {
                 return maxType;
             }
@@ -86,9 +86,7 @@ namespace Assets.Infos
         public bool TrySetBallType(BallType type)
         {
             BallType = type;
-            var find = TypesFound(type, 3, new HashSet<BallNode>());
-
-            return find > 0;
+            return TypesFound(type, 3, new HashSet<BallNode>()) > 0;
         }
     }
 

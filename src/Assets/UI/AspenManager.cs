@@ -146,9 +146,6 @@ namespace Assets.UI
                 hotel.SetActive(false);
             }
 
-            // Read but not used in this method.
-            var hammerCount = SecurePrefs.SecureItems.Staffs[0];
-
             var price = SecurePrefs.GetPrice(SecurePrefs.StuffType.Private, 0);
             var imageIndex = SecurePrefs.GetImageIndex(SecurePrefs.StuffType.Private);
             // A price of -1 means this building has no further upgrade, so its buy button is

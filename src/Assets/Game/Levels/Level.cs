@@ -360,7 +360,7 @@ namespace Assets.Game.Levels
                     var prevStarsCount = GameCenterHelper.GetStarsCount(_packId, Mode, Level);
                     if (prevStarsCount < starsCount)
                     {
-                        GameCenterHelper.SaveStarsCount(_packId, Mode, Level, (byte)starsCount);
+                        GameCenterHelper.SaveStarsCount(_packId, Mode, Level, starsCount);
                     }
                 }
             }
