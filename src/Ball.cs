@@ -389,10 +389,10 @@ public class Ball : MonoBehaviour
 
     /// <summary>
     /// Depth-first walk over linked, non-floor balls, adding Ids to result until it holds count
-    /// entries. Ids in exs or already in result are skipped, so each ball is counted once and
+    /// entries. Ids in excludedIds or already in result are skipped, so each ball is counted once and
     /// cycles end.
     /// </summary>
-    public bool GetInnerJoinBalls(List<int> exs, List<int> result, int count)
+    public bool GetInnerJoinBalls(List<int> excludedIds, List<int> result, int count)
     {
         List<Ball> resultsNextLoop = new List<Ball>();
         var joinBalls = GetJoinsBalls();
@@ -401,7 +401,7 @@ public class Ball : MonoBehaviour
             if (joinBall == null)
                 continue;
 
-            if (exs.Contains(joinBall.Id) || result.Contains(joinBall.Id))
+            if (excludedIds.Contains(joinBall.Id) || result.Contains(joinBall.Id))
                 continue;
 
             if (joinBall.IsFloor)
@@ -427,7 +427,7 @@ public class Ball : MonoBehaviour
             if (result.Count > 1 || resultsNextLoop.Count == 1)
             {
 
-                if (internalJoinBall.GetInnerJoinBalls(exs, result, count))
+                if (internalJoinBall.GetInnerJoinBalls(excludedIds, result, count))
                     return true;
 
             }
@@ -438,14 +438,14 @@ public class Ball : MonoBehaviour
         
     }
 
-    private Assets.BallType _color;
+    private Assets.BallType _ballType;
 
     public Assets.BallType BallType
     {
-        get { return _color; }
+        get { return _ballType; }
         set
         {
-            _color = value;
+            _ballType = value;
             // Setting the type also updates the sprite and colour from the current pack factory.
             Renderer.color = PackManager.Factory.GetBallColor(value);
             Renderer.sprite = PackManager.Factory.GetBallSprite(value);

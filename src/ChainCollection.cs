@@ -91,8 +91,8 @@ public class ChainCollection : ISerialize
     ///     Уничтожить бомбы
     /// </summary>
     /// <param name="fromBall"></param>
-    /// <param name="exs"></param>
-    public void DestroyBomb(Ball fromBall, List<int> exs, bool fromBallInclude)
+    /// <param name="excludedIds"></param>
+    public void DestroyBomb(Ball fromBall, List<int> excludedIds, bool fromBallInclude)
     {
         try
         {
@@ -116,7 +116,7 @@ public class ChainCollection : ISerialize
                     {
                         continue;
                     }
-                    if (exs.Contains(bomb.Id))
+                    if (excludedIds.Contains(bomb.Id))
                     {
                         continue;
                     }
@@ -153,7 +153,7 @@ public class ChainCollection : ISerialize
             else if (fromBall.BombType == BallType.Electro)
             {
                 List<int> balls = new List<int>();
-                fromBall.GetInnerJoinBalls(exs, balls, 5);
+                fromBall.GetInnerJoinBalls(excludedIds, balls, 5);
                 if (balls.Count > 0)
                 {
                     if (fromBallInclude)
@@ -183,22 +183,22 @@ public class ChainCollection : ISerialize
         //Найти первый чайн в очереди
         foreach (var kvp in _chainsToDestroy)
         {
-            var t = kvp.Value;
+            var candidate = kvp.Value;
             // Removing during foreach would invalidate the enumerator, so it returns at once and
             // leaves the rest of the scan to the next call.
-            if (t == null || t.GetBallsCount() == 0)
+            if (candidate == null || candidate.GetBallsCount() == 0)
             {
                 _chainsToDestroy.Remove(kvp.Key);
                 return;
             }
-            if (t.LastUpdatedDate < min)
+            if (candidate.LastUpdatedDate < min)
             {
-                if (t.Type == BallType.Bomb || t.Type == BallType.Electro ||t.GetBallsCount(false) > 2)
+                if (candidate.Type == BallType.Bomb || candidate.Type == BallType.Electro ||candidate.GetBallsCount(false) > 2)
                 {
-                    min = t.LastUpdatedDate;
-                    chain = t;
-                    ids = t.GetNotFloorBalls();
-                    type = t.Type;
+                    min = candidate.LastUpdatedDate;
+                    chain = candidate;
+                    ids = candidate.GetNotFloorBalls();
+                    type = candidate.Type;
                 }
             }
         }
@@ -302,9 +302,9 @@ public class ChainCollection : ISerialize
         // Both the per-ball number shown and the total score use the values before the bombs below
         // raise counter. With counter 3, 5 balls and multiplier 1: digit 30, score 150.
         var digitValue = Convert.ToInt32(counter * 10) + Convert.ToInt32(electrocityCounter * 10);
-        var masScore = Convert.ToInt32(counter * ids.Count * 10) + Convert.ToInt32(electrocityCounter * ids.Count * 10);
+        var chainScore = Convert.ToInt32(counter * ids.Count * 10) + Convert.ToInt32(electrocityCounter * ids.Count * 10);
         var multiplier = World.Instance.Cicle.BallContainer.HardManager.Multiplier;
-        masScore = Convert.ToInt32( masScore * multiplier);
+        chainScore = Convert.ToInt32( chainScore * multiplier);
         digitValue = Convert.ToInt32(digitValue * multiplier);
 
         if (chain.Type == BallType.Electro)
@@ -312,10 +312,10 @@ public class ChainCollection : ISerialize
             var balls = new List<Ball>();
             for (int i = 0; i < ids.Count; i++)
             {
-                Ball temp;
-                if (World.Balls.TryGetValue(ids[i], out temp))
+                Ball ball;
+                if (World.Balls.TryGetValue(ids[i], out ball))
                 {
-                    balls.Add(temp);
+                    balls.Add(ball);
                 }
             }
 
@@ -333,27 +333,27 @@ public class ChainCollection : ISerialize
 
         for (var index = 0; index < ids.Count; index++)
         {
-            Ball tempBall;
-            if (World.Balls.TryGetValue(ids[index], out tempBall))
+            Ball ball;
+            if (World.Balls.TryGetValue(ids[index], out ball))
             {
                 // Each bomb in the chain adds to counter, and an electro bomb adds twice. This
                 // changes only the coin reward, not the score already computed. It also sets off
                 // the bomb, excluding the current ids.
-                if (tempBall.IsBomb)
+                if (ball.IsBomb)
                 {
                     counter++;
-                    if (tempBall.BombType == BallType.Electro)
+                    if (ball.BombType == BallType.Electro)
                     {
                         counter++;
                     }
-                    // exs holds the ids already being destroyed, so the chained bomb cannot queue
+                    // excludedIds holds the ids already being destroyed, so the chained bomb cannot queue
                     // those balls again.
-                    DestroyBomb(tempBall, ids, false);
+                    DestroyBomb(ball, ids, false);
                 }
                 digitValues.Add(digitValue + "");
-                vectors.Add(tempBall.CachedTransform.position);
+                vectors.Add(ball.CachedTransform.position);
                 float value = 0.2f;
-                Color c = World.StaticRenderer.Colors[(byte)tempBall.BallType];
+                Color c = World.StaticRenderer.Colors[(byte)ball.BallType];
                 c = new Color(c.r + value, c.g + value, c.b + value, c.a);
                 colors.Add(c);
             }
@@ -387,13 +387,13 @@ public class ChainCollection : ISerialize
             // capped at 4.
             if (counter > 1)
             {
-                var forPos = new Vector2(cNear.x, cNear.y + yOffest);
+                var coinPosition = new Vector2(cNear.x, cNear.y + yOffest);
 
                 int coinsCount = Convert.ToInt32(Math.Min(counter - 1, 4));
                 World.Instance.Cicle.BallContainer.HardManager.AppendCoins(coinsCount);
 
                 digitValues.Add("$" + coinsCount);
-                vectors.Add(forPos);
+                vectors.Add(coinPosition);
 
                 colors.Add(Color.white);
 
@@ -403,7 +403,7 @@ public class ChainCollection : ISerialize
             }
         }
 
-        scores += masScore;
+        scores += chainScore;
         if (digitValues.Count > 0)
         {
             UnityUiHelper.AppendDigit(digitValues, vectors, colors);
@@ -437,25 +437,25 @@ public class ChainCollection : ISerialize
         bool isBombDestroy = false;
         bool isElectroDestroy = false;
 
-        ChainInfo temp = null;
+        ChainInfo chain = null;
         foreach (var id in ids)
         {
             // Reuses the previous ball's chain as a guess. If RemoveBall fails, the id belongs to
             // another chain, so it looks that chain up again.
-            if (temp == null)
+            if (chain == null)
             {
-                if (!_chains.TryGetValue(id, out temp))
+                if (!_chains.TryGetValue(id, out chain))
                 {
                     continue;
                 }
             }
-            if (!temp.RemoveBall(id)) //конец потоко
+            if (!chain.RemoveBall(id)) //конец потоко
             {
-                if ( !_chains.TryGetValue(id, out temp))
+                if ( !_chains.TryGetValue(id, out chain))
                 {
                     continue;
                 }
-                temp.RemoveBall(id);
+                chain.RemoveBall(id);
             }
             _chains.Remove(id);
             Ball ball;
@@ -463,7 +463,7 @@ public class ChainCollection : ISerialize
             {
                 World.Balls.Remove(ball.Id);
             
-                if (temp.Type == BallType.Electro)
+                if (chain.Type == BallType.Electro)
                 {
                     ball.DefaultDestroyBall(true);
                     isElectroDestroy = true;
@@ -538,16 +538,16 @@ public class ChainCollection : ISerialize
             {
                 continue;
             }
-            foreach (var joint in joints)
+            foreach (var linkedId in joints)
             {
-                if (joint == ball.Id)
+                if (linkedId == ball.Id)
                 {
                     continue;
                 }
-                Ball j;
-                if (World.Balls.TryGetValue(joint, out j))
+                Ball linkedBall;
+                if (World.Balls.TryGetValue(linkedId, out linkedBall))
                 {
-                    World.Instance.BallJoint(ball, j, true);
+                    World.Instance.BallJoint(ball, linkedBall, true);
                 }
             }
         }

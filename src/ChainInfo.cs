@@ -14,7 +14,7 @@ public class ChainInfo:ISerialize
     /// <summary>
     /// Shared counter; every instance, including deserialized ones, takes a new Id under the lock.
     /// </summary>
-    static int ChainId;
+    static int _nextId;
     public int Id;
     public DateTime LastUpdatedDate;
     public BallType Type;
@@ -26,7 +26,7 @@ public class ChainInfo:ISerialize
     {
         lock (_lock)
         {
-            Id = ChainId++;
+            Id = _nextId++;
         }
     }
     private static object _lock = new object();
@@ -76,12 +76,12 @@ public class ChainInfo:ISerialize
     /// </summary>
     public bool RemoveBall(int id)
     {
-        var temp = _balls.Remove(id);
+        var removed = _balls.Remove(id);
         if (_floorBalls.Remove(id))
         {
-            temp = true;
+            removed = true;
         }
-        return temp;
+        return removed;
     }
 
     public int GetBallsCount(bool floorAppend = true)

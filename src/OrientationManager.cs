@@ -33,10 +33,10 @@ public class OrientationManager : MonoBehaviour
             {
                 // Pixels divided by dpi gives inches. A diagonal of 6 inches or more counts as a
                 // tablet, for example 4.8 by 3.6 in gives 6.0.
-                var screenHeight = Screen.width / Screen.dpi;
-                var screenWidth = Screen.height / Screen.dpi;
-                double screenDpi = Mathf.Sqrt(Mathf.Pow(screenHeight, 2) + Mathf.Pow(screenWidth, 2));
-                if (screenDpi >= 6)
+                var widthInches = Screen.width / Screen.dpi;
+                var heightInches = Screen.height / Screen.dpi;
+                double diagonalInches = Mathf.Sqrt(Mathf.Pow(widthInches, 2) + Mathf.Pow(heightInches, 2));
+                if (diagonalInches >= 6)
                 {
                     currentDriveType = DriveType.Tablet;
                 }
@@ -118,27 +118,27 @@ public class OrientationManager : MonoBehaviour
         // The world is 320 units wide, and its height scales with the aspect ratio relative to
         // 1.5. For example a ratio of 2.0 gives a half-height of 320.
         float coef = ratio/1.5f;
-        World.Phisics._width2 = 160f;
-        World.Phisics._height2 = 240f*coef;
-        Camera.main.orthographicSize = World.Phisics._height2;
+        World.Phisics.HalfWidth = 160f;
+        World.Phisics.HalfHeight = 240f*coef;
+        Camera.main.orthographicSize = World.Phisics.HalfHeight;
         var leftIndent = 85;
-            var rightIndent = 15;
+            var wallIndent = 15;
             for (int i = 0; i < 4; i++)
             {
                 // Single throws unless exactly one object is named NextBall1 to NextBall4.
-                var dropCountNumber = FindObjectsOfType<GameObject>().Single(p => p.name == "NextBall" + (i + 1));
-                dropCountNumber.transform.position = new Vector3(leftIndent + 20*i,
-                    -World.Phisics._height2 + 14,
-                    dropCountNumber.transform.position.z);
+                var nextBall = FindObjectsOfType<GameObject>().Single(p => p.name == "NextBall" + (i + 1));
+                nextBall.transform.position = new Vector3(leftIndent + 20*i,
+                    -World.Phisics.HalfHeight + 14,
+                    nextBall.transform.position.z);
             }
 
         if (isLandscape)
         {
-            rightIndent = 15;
+            wallIndent = 15;
             WallSpriteEnabled = true;
-            var mask = World.Gui.Canvas.transform.FindChild("Mascots");
+            var mascots = World.Gui.Canvas.transform.FindChild("Mascots");
             // This shift is added each call, so repeated landscape calls move the mascots further.
-            mask.transform.localPosition += new Vector3(-50, 0, 0);
+            mascots.transform.localPosition += new Vector3(-50, 0, 0);
 
         }
         else
@@ -148,10 +148,10 @@ public class OrientationManager : MonoBehaviour
 
         // The floor sits one ball below the bottom edge, and the roof half a ball above the top
         // edge, because the y axis is flipped.
-        World.Phisics.FloorTransform.position = new Vector3(World.Phisics.CameraTransform.position.x, Convert.ToInt32(World.Phisics.CameraTransform.position.y + World.Phisics._height2+ World.Phisics.BallSize.y -12), World.Phisics.CameraTransform.position.z);
-        World.Phisics.WallR.transform.position = new Vector3(World.Phisics._width2 + rightIndent + 5, Convert.ToInt32(World.Phisics.WallR.transform.position.y), World.Phisics.WallR.transform.position.z);
-        World.Phisics.WallL.transform.position = new Vector3(-World.Phisics._width2 - rightIndent - 5, Convert.ToInt32(World.Phisics.WallL.transform.position.y), World.Phisics.WallL.transform.position.z);
-        World.Phisics.Roof.transform.position = new Vector3(0, Convert.ToInt32(-World.Phisics._height2 - World.Phisics.BallSize.y / 2), World.Phisics.Roof.transform.position.z);
+        World.Phisics.FloorTransform.position = new Vector3(World.Phisics.CameraTransform.position.x, Convert.ToInt32(World.Phisics.CameraTransform.position.y + World.Phisics.HalfHeight+ World.Phisics.BallSize.y -12), World.Phisics.CameraTransform.position.z);
+        World.Phisics.WallR.transform.position = new Vector3(World.Phisics.HalfWidth + wallIndent + 5, Convert.ToInt32(World.Phisics.WallR.transform.position.y), World.Phisics.WallR.transform.position.z);
+        World.Phisics.WallL.transform.position = new Vector3(-World.Phisics.HalfWidth - wallIndent - 5, Convert.ToInt32(World.Phisics.WallL.transform.position.y), World.Phisics.WallL.transform.position.z);
+        World.Phisics.Roof.transform.position = new Vector3(0, Convert.ToInt32(-World.Phisics.HalfHeight - World.Phisics.BallSize.y / 2), World.Phisics.Roof.transform.position.z);
 
         float x = World.Width/6f;
         float y = World.Height/6f;
@@ -170,7 +170,7 @@ public class OrientationManager : MonoBehaviour
         World.Gui.Title = World.Gui.WindowRect.height/10f;
         World.Gui.ButtonHeight = (World.Gui.WindowRect.height - 6*World.Gui.Offset.x - World.Gui.Title)/5f;
 
-        World.StaticRenderer.EmptyBallTransform.position = new Vector3(0, Convert.ToInt32(-World.Phisics._height2), World.StaticRenderer.EmptyBallTransform.position.z);
+        World.StaticRenderer.EmptyBallTransform.position = new Vector3(0, Convert.ToInt32(-World.Phisics.HalfHeight), World.StaticRenderer.EmptyBallTransform.position.z);
     }
 
  

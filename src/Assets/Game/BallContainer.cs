@@ -133,7 +133,7 @@ namespace Assets.Game {
                     // Starts at int.MinValue so the first loaded ball always sets the highest Y.
                     // With no balls in the save, the camera and floor are placed from this extreme
                     // value.
-                    float mY = int.MinValue;
+                    float maxY = int.MinValue;
                     foreach (var ballinfo in info.Balls) {
                         var ball = Ball.CreateBall(ballinfo.BallType, ballinfo.Id);
                         // A value of 3 marks balls as already settled, so restored balls behave
@@ -154,8 +154,8 @@ namespace Assets.Game {
 
                         ball.CachedTransform.position = new Vector3(ballinfo.X, ballinfo.Y);
                         ball.CachedRigidBody.velocity = new Vector2(ballinfo.VelocityX, ballinfo.VelocityY);
-                        if (ballinfo.Y > mY) {
-                            mY = ballinfo.Y;
+                        if (ballinfo.Y > maxY) {
+                            maxY = ballinfo.Y;
                         }
                     }
 
@@ -164,8 +164,8 @@ namespace Assets.Game {
                     World.Phisics.CameraTransform.position = new Vector3(
                         0,
                         Convert.ToInt32(
-                            mY -
-                            World.Phisics._height2 -
+                            maxY -
+                            World.Phisics.HalfHeight -
                             12 * Ball.BallsSizeMultiplier
                         ),
                         -1
@@ -173,7 +173,7 @@ namespace Assets.Game {
 
                     World.Phisics.FloorTransform.position = new Vector3(
                         World.Phisics.FloorTransform.position.x,
-                        Convert.ToInt32(mY + World.Phisics.BallSize.y / 2),
+                        Convert.ToInt32(maxY + World.Phisics.BallSize.y / 2),
                         World.Phisics.FloorTransform.position.z
                     );
                     // Restored balls keep their saved ids, so new ids start above the highest one;
@@ -223,8 +223,8 @@ namespace Assets.Game {
 
                 var ballsInfo = new SerializebleList<BallInfo>();
                 var queueInfo = new SerializebleList<BallInfo>();
-                foreach (var key in World.Balls) {
-                    ballsInfo.Add(key.Value.ToInfo());
+                foreach (var pair in World.Balls) {
+                    ballsInfo.Add(pair.Value.ToInfo());
                 }
 
                 foreach (var type in World.StaticRenderer._nextBallTypes) {
@@ -265,7 +265,7 @@ namespace Assets.Game {
                 World.Phisics.CameraTransform.position.x,
                 Convert.ToInt32(
                     World.Phisics.CameraTransform.position.y +
-                    World.Phisics._height2 +
+                    World.Phisics.HalfHeight +
                     World.Phisics.BallSize.y -
                     12 * Ball.BallsSizeMultiplier
                 ),
@@ -304,13 +304,13 @@ namespace Assets.Game {
         /// <param name="types">шары для ручного добваления</param>
         public void AppendFloor(List<BallType?> types = null) {
             lock (this) {
-                var oel = new List<Ball>();
+                var newFloorBalls = new List<Ball>();
                 World.Phisics.FloorTransform.position = new Vector3(
                     World.Phisics.FloorTransform.position.x,
                     Convert.ToInt32(
                         (HardManager.FloorCount - 1) *
                         World.Phisics.BallSize.y +
-                        World.Phisics._height2 -
+                        World.Phisics.HalfHeight -
                         12 * Ball.BallsSizeMultiplier
                     ),
                     World.Phisics.FloorTransform.position.z
@@ -345,24 +345,24 @@ namespace Assets.Game {
                 // Odd floor counts shift the row by half a ball and hold one ball fewer. This way
                 // each row sits in the gaps of the row below.
                 float floorsY = Convert.ToInt32(World.Phisics.FloorTransform.position.y - World.Phisics.BallSize.y / 2); //Различные состояние в чет и нечет
-                float floorsX = Convert.ToInt32((HardManager.FloorCount % 2 == 1 ? World.Phisics.BallSize.x : World.Phisics.BallSize.x / 2) - World.Phisics._width2);
+                float floorsX = Convert.ToInt32((HardManager.FloorCount % 2 == 1 ? World.Phisics.BallSize.x : World.Phisics.BallSize.x / 2) - World.Phisics.HalfWidth);
                 float floorsXTo = HardManager.FloorCount % 2 == 1 ? World.Phisics.Size.x - 1 : World.Phisics.Size.x;
                 // Given types are indexed by column, so the list needs at least floorsXTo entries.
                 // A null entry leaves that slot empty.
                 for (var i = 0; i < floorsXTo; i++) {
-                    Ball ballPrefab = null;
+                    Ball ball = null;
                     if (types == null) {
-                        ballPrefab = Ball.CreateBall(HardManager.GetNextBall(false), null);
+                        ball = Ball.CreateBall(HardManager.GetNextBall(false), null);
                     }
                     else {
                         if (!types[i].HasValue) continue;
-                        ballPrefab = Ball.CreateBall(types[i].GetValueOrDefault(), null);
+                        ball = Ball.CreateBall(types[i].GetValueOrDefault(), null);
                     }
-                    ballPrefab.CachedTransform.position = new Vector2(i * World.Phisics.BallSize.x + floorsX, floorsY);
-                    ballPrefab.CachedRigidBody.isKinematic = false;
-                    ballPrefab.CachedCollider2D.isTrigger = false;
-                    ballPrefab.SetFloor();
-                    oel.Add(ballPrefab);
+                    ball.CachedTransform.position = new Vector2(i * World.Phisics.BallSize.x + floorsX, floorsY);
+                    ball.CachedRigidBody.isKinematic = false;
+                    ball.CachedCollider2D.isTrigger = false;
+                    ball.SetFloor();
+                    newFloorBalls.Add(ball);
                 }
 
                 // The old bottom row stops being floor only once the new row exists. Its chains
@@ -376,7 +376,7 @@ namespace Assets.Game {
                         Lines.Clear();
                     }
 
-                    Lines = oel;
+                    Lines = newFloorBalls;
                 }
 
                 HardManager.AppendFloor();
@@ -453,32 +453,32 @@ namespace Assets.Game {
                 // that can take a bomb. If none is found, it walks up from the same start. This
                 // way every eligible ball can be picked, and floor, immortal, destroyed or
                 // already-armed balls are skipped.
-                var rand = World.StaticRenderer.Rand.Next(0, World.Balls.Count);
-                Ball rb = null;
+                var startIndex = World.StaticRenderer.Rand.Next(0, World.Balls.Count);
+                Ball candidate = null;
                 var balls = World.Balls.Values.ToArray();
-                for (var i = rand; i >= 0; i--) {
-                    rb = balls[i];
-                    if (rb == null || rb.IsDestroyed || rb.IsBomb || rb.IsFloor || rb.BallType == BallType.Immortal) {
-                        rb = null;
+                for (var i = startIndex; i >= 0; i--) {
+                    candidate = balls[i];
+                    if (candidate == null || candidate.IsDestroyed || candidate.IsBomb || candidate.IsFloor || candidate.BallType == BallType.Immortal) {
+                        candidate = null;
                         continue;
                     }
                     break;
                 }
                 // With an empty ball set, Next(0, 0) returns 0 and indexing the empty array
                 // throws. The catch swallows that, so no bomb is added.
-                if (rb == null) {
-                    for (var i = rand; i < balls.Length; i++) {
-                        rb = balls[i];
-                        if (rb == null || rb.IsDestroyed || rb.IsBomb || rb.IsFloor || rb.BallType == BallType.Immortal) {
-                            rb = null;
+                if (candidate == null) {
+                    for (var i = startIndex; i < balls.Length; i++) {
+                        candidate = balls[i];
+                        if (candidate == null || candidate.IsDestroyed || candidate.IsBomb || candidate.IsFloor || candidate.BallType == BallType.Immortal) {
+                            candidate = null;
                             continue;
                         }
                         break;
                     }
                 }
-                if (rb != null) {
-                    rb.SetAsBomb(bombType);
-                    _bombList.Add(rb);
+                if (candidate != null) {
+                    candidate.SetAsBomb(bombType);
+                    _bombList.Add(candidate);
                 }
             }
             catch (Exception ex) {
@@ -496,8 +496,8 @@ namespace Assets.Game {
 
         public void DestroyBomb() {
             for (var i = 0; i < _bombList.Count; i++) {
-                var key = _bombList[i];
-                Chains.DestroyBomb(key, new List<int>(), true);
+                var bomb = _bombList[i];
+                Chains.DestroyBomb(bomb, new List<int>(), true);
             }
         }
 
@@ -554,10 +554,10 @@ namespace Assets.Game {
             HardManager.BeginGame();
 
             World.StaticRenderer.DisableBallChangeMenu();
-            Vector2 mousePoint = World.StaticRenderer.EmptyBallTransform.position;
+            Vector2 launcherPosition = World.StaticRenderer.EmptyBallTransform.position;
             // A ball is fired only when the target is above the launcher; taps below it do nothing
             // beyond starting the game and closing the ball menu.
-            if (destination.y > mousePoint.y) {
+            if (destination.y > launcherPosition.y) {
                 var type = HardManager.ForceBall();
                 // Only types from ColorMax upward are special and paid. Each paid shot must also
                 // be at least 800 ms after the previous one. A type that is not listed in the
@@ -602,42 +602,42 @@ namespace Assets.Game {
                 if (HardManager.IsFloorAppend) {
                     AppendFloor();
                 }
-                Vector2 force = (destination - mousePoint).normalized;
+                Vector2 force = (destination - launcherPosition).normalized;
 
-                var pallPrefab = Ball.CreateBall(type, null);
+                var ball = Ball.CreateBall(type, null);
                 // The ball spawns one ball-height along the aim direction so it does not start
                 // overlapping the launcher.
-                pallPrefab.CachedTransform.position = mousePoint + force * World.Phisics.BallSize.y;
-                pallPrefab.CachedRigidBody.isKinematic = false;
-                pallPrefab.CachedCollider2D.isTrigger = false;
+                ball.CachedTransform.position = launcherPosition + force * World.Phisics.BallSize.y;
+                ball.CachedRigidBody.isKinematic = false;
+                ball.CachedCollider2D.isTrigger = false;
 
                 if (PackManager.CurentPackId == 3) {
-                    pallPrefab.CachedRigidBody.AddForce(force * 6500, ForceMode2D.Impulse);
+                    ball.CachedRigidBody.AddForce(force * 6500, ForceMode2D.Impulse);
                 }
                 else if (PackManager.CurentPackId == 0) {
-                    pallPrefab.CachedRigidBody.AddForce(force * 3800, ForceMode2D.Impulse);
+                    ball.CachedRigidBody.AddForce(force * 3800, ForceMode2D.Impulse);
                 }
                 else if (PackManager.CurentPackId == 1) {
-                    pallPrefab.CachedRigidBody.AddForce(force * 3800, ForceMode2D.Impulse);
+                    ball.CachedRigidBody.AddForce(force * 3800, ForceMode2D.Impulse);
                 }
 
                 else {
-                    pallPrefab.CachedRigidBody.AddForce(force * 3400, ForceMode2D.Impulse);
+                    ball.CachedRigidBody.AddForce(force * 3400, ForceMode2D.Impulse);
                 }
 
-                pallPrefab.IsFloor = false;
-                pallPrefab.SplashPlayCount = 0;
-                pallPrefab.IsForce = true;
-                if (pallPrefab.BallType == BallType.Electro) {
-                    var child = (GameObject)UnityEngine.Object.Instantiate(World.Prefabs.Factory.ElectricityChildBallPrefab, pallPrefab.gameObject.transform.position, new Quaternion(90, 0, 0, 0));
-                    pallPrefab.ApplyEffect(child);
-                    child.transform.parent = pallPrefab.gameObject.transform;
+                ball.IsFloor = false;
+                ball.SplashPlayCount = 0;
+                ball.IsForce = true;
+                if (ball.BallType == BallType.Electro) {
+                    var child = (GameObject)UnityEngine.Object.Instantiate(World.Prefabs.Factory.ElectricityChildBallPrefab, ball.gameObject.transform.position, new Quaternion(90, 0, 0, 0));
+                    ball.ApplyEffect(child);
+                    child.transform.parent = ball.gameObject.transform;
                     child.GetComponent<ParticleSystem>().Play();
                 }
-                else if (pallPrefab.BallType == BallType.Bomb) {
-                    var child = (GameObject)UnityEngine.Object.Instantiate(World.Prefabs.Factory.BombChildBallPrefab, pallPrefab.gameObject.transform.position, new Quaternion(90, 0, 0, 0));
-                    pallPrefab.ApplyEffect(child);
-                    child.transform.parent = pallPrefab.gameObject.transform;
+                else if (ball.BallType == BallType.Bomb) {
+                    var child = (GameObject)UnityEngine.Object.Instantiate(World.Prefabs.Factory.BombChildBallPrefab, ball.gameObject.transform.position, new Quaternion(90, 0, 0, 0));
+                    ball.ApplyEffect(child);
+                    child.transform.parent = ball.gameObject.transform;
                     child.GetComponent<ParticleSystem>().Play();
                 }
 
@@ -649,9 +649,9 @@ namespace Assets.Game {
             lock (this) {
                 // The loop runs over a copy, because destroying a ball may change World.Balls
                 // while it runs.
-                foreach (var kvp in World.Balls.Values.ToList()) {
-                    if (kvp != null) {
-                        kvp.DefaultDestroyBall(false);
+                foreach (var ball in World.Balls.Values.ToList()) {
+                    if (ball != null) {
+                        ball.DefaultDestroyBall(false);
                     }
                 }
                 World.Balls.Clear();

@@ -508,7 +508,7 @@ namespace Assets.Game
                 World.Phisics.CameraTransform.position = new Vector3(0, 0, -1);
                 World.Phisics.FloorTransform.position = new Vector3(World.Phisics.CameraTransform.position.x,
                                                                      Convert.ToInt32(World.Phisics.CameraTransform.position.y +
-                                                                                     World.Phisics._height2 +
+                                                                                     World.Phisics.HalfHeight +
                                                                                      World.Phisics.BallSize.y - 12),
                                                                      World.Phisics.CameraTransform.position.z);
                 DestroyContainer();
@@ -566,9 +566,9 @@ namespace Assets.Game
             {
                 while (_updateList.Count > 0)
                 {
-                    var obj = _updateList[0];
-                    if (obj != null && obj.DestroyOnEnd)
-                        obj.Destroy();
+                    var update = _updateList[0];
+                    if (update != null && update.DestroyOnEnd)
+                        update.Destroy();
 
                     _updateList.RemoveAt(0);
                 }

@@ -34,16 +34,16 @@ namespace Assets.Game
 
         public bool UpdateMethod(DateTime now)
         {
-            var progress = (float) (now - _begin).TotalMilliseconds;
+            var elapsedMs = (float) (now - _begin).TotalMilliseconds;
             // On timeout the object is placed at the exact end position and the updater reports
             // that it is finished.
-            if (progress >= _totalMs)
+            if (elapsedMs >= _totalMs)
             {
                 _transform.position = new Vector3(_beginPos.x, Convert.ToInt32(_beginPos.y + _speedPerMs*_totalMs), _beginPos.z);
                 return false;
             }
 
-            _transform.position = new Vector3(_beginPos.x, Convert.ToInt32(_beginPos.y + _speedPerMs*progress), _beginPos.z);
+            _transform.position = new Vector3(_beginPos.x, Convert.ToInt32(_beginPos.y + _speedPerMs*elapsedMs), _beginPos.z);
             return true;
         }
 

@@ -201,8 +201,8 @@ namespace Assets.Game
             public static Transform FloorTransform;
             public static Transform CameraTransform;
             public static UnityEngine.GameObject Roof;
-            public static float _width2 = 0;
-            public static float _height2 = 0;
+            public static float HalfWidth = 0;
+            public static float HalfHeight = 0;
             public static Vector2 Size = new Vector2(7f, 14f);
             public static Vector2 BallSize = new Vector2(45f, 45f);
         }
@@ -1070,9 +1070,9 @@ namespace Assets.Game
             /// </summary>
             public static void SetCurrentSphere()
             {
-                BallType ball = _nextBallTypes[0];
-                EmptyBall.color = PackManager.Factory.GetBallColor(ball);
-                EmptyBall.sprite = PackManager.Factory.GetBallSprite(ball);
+                BallType type = _nextBallTypes[0];
+                EmptyBall.color = PackManager.Factory.GetBallColor(type);
+                EmptyBall.sprite = PackManager.Factory.GetBallSprite(type);
 
                 if (_electricityChildBallParticle == null)
                 {
@@ -1366,14 +1366,14 @@ namespace Assets.Game
 			/// </summary>
 			public static GameObject CreateMoneyPrefab(Vector2 position)
 			{
-				GameObject _moneyPrefub = UnityEngine.Object.Instantiate(World.Prefabs.Factory.MoneyPrefab) as GameObject;
-				_moneyPrefub.name = World.Prefabs.Factory.MoneyPrefab.name;
-				_moneyPrefub.transform.parent = Canvas.transform;
-				_moneyPrefub.transform.localScale = new Vector3(1,1,1);
-				_moneyPrefub.SetActive(true);
-				_moneyPrefub.transform.localPosition = position;
+				GameObject money = UnityEngine.Object.Instantiate(World.Prefabs.Factory.MoneyPrefab) as GameObject;
+				money.name = World.Prefabs.Factory.MoneyPrefab.name;
+				money.transform.parent = Canvas.transform;
+				money.transform.localScale = new Vector3(1,1,1);
+				money.SetActive(true);
+				money.transform.localPosition = position;
 				
-				return _moneyPrefub;
+				return money;
 			}
 
             private static GameObject _prevActive;
@@ -1409,15 +1409,15 @@ namespace Assets.Game
             {
                 lock (_uiPrefabs)
                 {
-                    GameObject buyMod;
-                    if (!_uiPrefabs.TryGetValue(name, out buyMod))
+                    GameObject form;
+                    if (!_uiPrefabs.TryGetValue(name, out form))
                     {
                         lock (_uiPrefabs)
                         {
-                            if (!_uiPrefabs.TryGetValue(name, out buyMod))
+                            if (!_uiPrefabs.TryGetValue(name, out form))
                             {
-                                buyMod = Canvas.transform.FindChild(name).gameObject;
-                                _uiPrefabs.Add(name, buyMod);
+                                form = Canvas.transform.FindChild(name).gameObject;
+                                _uiPrefabs.Add(name, form);
                             }
                         }
                     }
@@ -1427,34 +1427,34 @@ namespace Assets.Game
                     }
                     try
                     {
-                        buyMod.SetActive(true);
+                        form.SetActive(true);
                         // Landscape layout centres the form on the canvas.
                         if (OrientationManager.IsLandscapeOrientation)
                         {
-                            buyMod.transform.localPosition = new Vector3();
+                            form.transform.localPosition = new Vector3();
                         }
                     }
                     catch (Exception ex)
                     {
                         Debug.Log(ex.Message);
                     }
-                    _prevActive = buyMod;
-                    var all = buyMod.GetComponents<MonoBehaviour>();
+                    _prevActive = form;
+                    var all = form.GetComponents<MonoBehaviour>();
                     foreach (var item in all)
                     {
-                        var itm = item as IManager;
-                        if (itm != null)
+                        var manager = item as IManager;
+                        if (manager != null)
                         {
-                            CurrentManager = itm;
-                            itm.RefreshManager();
+                            CurrentManager = manager;
+                            manager.RefreshManager();
                         }
                     }
-                    var l = buyMod.GetComponent<LocalizationScript>();
-                    if (l != null)
+                    var localization = form.GetComponent<LocalizationScript>();
+                    if (localization != null)
                     {
-                        l.RefreshLabels();
+                        localization.RefreshLabels();
                     }
-                    return buyMod;
+                    return form;
                 }
             }
 

@@ -30,53 +30,53 @@ namespace Assets.Infos
         }
 
         /// <summary>
-        /// Counts down from maxType through connected same-type cells and returns 0 once that many
+        /// Counts down from remaining through connected same-type cells and returns 0 once that many
         /// are found. Each cell is counted once: visited holds the cells already counted.
         /// </summary>
-        private int TypesFound(BallType type, int maxType, HashSet<BallNode> visited)
+        private int TypesFound(BallType type, int remaining, HashSet<BallNode> visited)
         {
             if (BallType != type || !visited.Add(this))
             {
-                return maxType;
+                return remaining;
             }
-            maxType--;
-            if (maxType == 0)
+            remaining--;
+            if (remaining == 0)
             {
-                return maxType;
+                return remaining;
             }
-            maxType = TL == null ? maxType : TL.TypesFound(type, maxType, visited);
+            remaining = TL == null ? remaining : TL.TypesFound(type, remaining, visited);
 
-            if (maxType == 0)
+            if (remaining == 0)
             {
-                return maxType;
+                return remaining;
             }
-            maxType = TR == null ? maxType : TR.TypesFound(type, maxType, visited);
+            remaining = TR == null ? remaining : TR.TypesFound(type, remaining, visited);
 
-            if (maxType == 0)
+            if (remaining == 0)
             {
-                return maxType;
+                return remaining;
             }
-            maxType = L == null ? maxType : L.TypesFound(type, maxType, visited);
+            remaining = L == null ? remaining : L.TypesFound(type, remaining, visited);
 
-            if (maxType == 0)
+            if (remaining == 0)
             {
-                return maxType;
+                return remaining;
             }
-            maxType = R == null ? maxType : R.TypesFound(type, maxType, visited);
+            remaining = R == null ? remaining : R.TypesFound(type, remaining, visited);
 
-            if (maxType == 0)
+            if (remaining == 0)
             {
-                return maxType;
+                return remaining;
             }
-            maxType = BL == null ? maxType : BL.TypesFound(type, maxType, visited);
+            remaining = BL == null ? remaining : BL.TypesFound(type, remaining, visited);
 
-            if (maxType == 0)
+            if (remaining == 0)
             {
-                return maxType;
+                return remaining;
             }
-            maxType = BR == null ? maxType : BR.TypesFound(type, maxType, visited);
+            remaining = BR == null ? remaining : BR.TypesFound(type, remaining, visited);
 
-            return maxType;
+            return remaining;
         }
 
         /// <summary>

@@ -51,9 +51,9 @@ namespace Assets.Infos
         public void Serialize(BinaryWriter writer)
         {
             writer.Write(Count);
-            foreach (var ball in this)
+            foreach (var item in this)
             {
-                ball.Serialize(writer);
+                item.Serialize(writer);
             }
         }
 
@@ -62,9 +62,9 @@ namespace Assets.Infos
             var count = reader.ReadInt32();
             for (int i = 0; i < count; i++)
             {
-                T ball = new T();
-                ball.Deserialize(reader);
-                Add(ball);
+                T item = new T();
+                item.Deserialize(reader);
+                Add(item);
             }
         }
     }

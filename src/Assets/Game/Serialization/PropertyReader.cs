@@ -104,16 +104,16 @@ namespace Assets.Game.Serialization
         {
             CheckPropertyIndex(propertyIndex);
 
-            var Items = new List<T>();
+            var items = new List<T>();
 
             var count = _reader.ReadInt32();
             for (int i = 0; i < count; i++)
             {
                 var item = new T();
                 item.Read(this);
-                Items.Add(item);
+                items.Add(item);
             }
-            return Items;
+            return items;
         }
 
         public T Read<T>(byte propertyIndex)

@@ -98,11 +98,11 @@ namespace Assets.Resources.Prefabs.Scripts{
         public bool AppendDigit(string text,Vector2 pos, Color color)
         {
             if(!IsDigitsNotBusy) return false;
-            var l = _texts[_busyDigitCount];
-            l.text = text;
-            l.transform.position = pos;
-            l.color = color;
-            l.enabled = true;
+            var slot = _texts[_busyDigitCount];
+            slot.text = text;
+            slot.transform.position = pos;
+            slot.color = color;
+            slot.enabled = true;
             _busyDigitCount++;
             return true;
         }
