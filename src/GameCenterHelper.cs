@@ -604,14 +604,14 @@ public static class GameCenterHelper
             // Only the first zero-star level is flagged; that flag is stored as IsFirstNotPlayed,
             // and levels after it get false even when they also have zero stars.
             int star = stars[i];
-            var isLocked = false;
+            var isFirstNotPlayed = false;
             if (star == 0 && !firstNotPlayed)
             {
-                isLocked = true;
+                isFirstNotPlayed = true;
                 firstNotPlayed = true;
             }
 
-            ret.Add(new LevelInfo { IsFirstNotPlayed = isLocked, Number = i, PackId = packId, Stars = star, Mode = mode });
+            ret.Add(new LevelInfo { IsFirstNotPlayed = isFirstNotPlayed, Number = i, PackId = packId, Stars = star, Mode = mode });
         }
 
         return ret;

@@ -51,13 +51,13 @@ public class GooglePlayConnection
 /// A "name TAB value" file in the data folder, read when first needed and read again when the data
 /// folder has changed since.
 /// </summary>
-internal sealed class GooglePlayStore
+internal sealed class GooglePlayDataFile
 {
     private readonly string _fileName;
     private string _loadedFrom;
     private Dictionary<string, string> _values = new Dictionary<string, string>(StringComparer.Ordinal);
 
-    internal GooglePlayStore(string fileName)
+    internal GooglePlayDataFile(string fileName)
     {
         _fileName = fileName;
     }
@@ -102,7 +102,7 @@ internal sealed class GooglePlayStore
 public class GooglePlayManager
 {
     private static readonly GooglePlayManager _instance = new GooglePlayManager();
-    private readonly GooglePlayStore _scores = new GooglePlayStore("googleplay.txt");
+    private readonly GooglePlayDataFile _scores = new GooglePlayDataFile("googleplay.txt");
 
     private GooglePlayManager()
     {
@@ -179,7 +179,7 @@ public class GP_SpanshotLoadResult
 public class GooglePlaySavedGamesManager
 {
     private static readonly GooglePlaySavedGamesManager _instance = new GooglePlaySavedGamesManager();
-    private readonly GooglePlayStore _snapshots = new GooglePlayStore("savedgames.txt");
+    private readonly GooglePlayDataFile _snapshots = new GooglePlayDataFile("savedgames.txt");
 
     private GooglePlaySavedGamesManager()
     {

@@ -177,8 +177,8 @@ namespace Assets.Helpers
             {
                 try
                 {
-                    var byteses = result.Snapshot.bytes;
-                    if (byteses.Length == 0)
+                    var snapshotBytes = result.Snapshot.bytes;
+                    if (snapshotBytes.Length == 0)
                     {
                         AndroidMessage.Create("Google Play Services", "Service Unavailable");
                         return;
@@ -186,7 +186,7 @@ namespace Assets.Helpers
 
                     // The layout is 8 bytes of ticks and 4 of coins, then one star byte per level,
                     // written by GetSavedData; the offset 12 skips the ticks and coins.
-                    CloudInfo data = byteses.DeSerializeOne<CloudInfo>();
+                    CloudInfo data = snapshotBytes.DeSerializeOne<CloudInfo>();
 
                     byte[] bytes = data.LoadBytes.ToArray();
                     int cur = 12;
@@ -253,11 +253,11 @@ namespace Assets.Helpers
 
                 // Played time is given in milliseconds since the first game start.
                 long playedTime = Convert.ToInt64((DateTime.Now - GameCenterHelper.GetFirstGameStart()).TotalMilliseconds);
-                var screenshotTest = GetScreenshot();
+                var screenshot = GetScreenshot();
 
                 GooglePlaySavedGamesManager.ActionGameSaveResult -= ActionGameSaveResult;
                 GooglePlaySavedGamesManager.ActionGameSaveResult += ActionGameSaveResult;
-                GooglePlaySavedGamesManager.Instance.CreateNewSnapshot(name, time, screenshotTest, GetSavedData(), playedTime);
+                GooglePlaySavedGamesManager.Instance.CreateNewSnapshot(name, time, screenshot, GetSavedData(), playedTime);
             }
             catch (Exception ex)
             {
@@ -282,27 +282,27 @@ namespace Assets.Helpers
             bytes.AddRange(BitConverter.GetBytes(DateTime.Now.Ticks));
             bytes.AddRange(BitConverter.GetBytes(GameCenterHelper.GetCoins()));
 
-            var level = GameCenterHelper.GetLevels(0, HardMode.Easy, LevelSelectorManager.LevelCount);
-            level.AddRange(GameCenterHelper.GetLevels(1, HardMode.Easy, LevelSelectorManager.LevelCount));
-            level.AddRange(GameCenterHelper.GetLevels(2, HardMode.Easy, LevelSelectorManager.LevelCount));
-            level.AddRange(GameCenterHelper.GetLevels(3, HardMode.Easy, LevelSelectorManager.LevelCount));
-            level.AddRange(GameCenterHelper.GetLevels(0, HardMode.Medium, LevelSelectorManager.LevelCount));
-            level.AddRange(GameCenterHelper.GetLevels(1, HardMode.Medium, LevelSelectorManager.LevelCount));
-            level.AddRange(GameCenterHelper.GetLevels(2, HardMode.Medium, LevelSelectorManager.LevelCount));
-            level.AddRange(GameCenterHelper.GetLevels(3, HardMode.Medium, LevelSelectorManager.LevelCount));
-            level.AddRange(GameCenterHelper.GetLevels(0, HardMode.Hard, LevelSelectorManager.LevelCount));
-            level.AddRange(GameCenterHelper.GetLevels(1, HardMode.Hard, LevelSelectorManager.LevelCount));
-            level.AddRange(GameCenterHelper.GetLevels(2, HardMode.Hard, LevelSelectorManager.LevelCount));
-            level.AddRange(GameCenterHelper.GetLevels(3, HardMode.Hard, LevelSelectorManager.LevelCount));
-            level.AddRange(GameCenterHelper.GetLevels(0, HardMode.NightMare, LevelSelectorManager.LevelCount));
-            level.AddRange(GameCenterHelper.GetLevels(1, HardMode.NightMare, LevelSelectorManager.LevelCount));
-            level.AddRange(GameCenterHelper.GetLevels(2, HardMode.NightMare, LevelSelectorManager.LevelCount));
-            level.AddRange(GameCenterHelper.GetLevels(3, HardMode.NightMare, LevelSelectorManager.LevelCount));
+            var levels = GameCenterHelper.GetLevels(0, HardMode.Easy, LevelSelectorManager.LevelCount);
+            levels.AddRange(GameCenterHelper.GetLevels(1, HardMode.Easy, LevelSelectorManager.LevelCount));
+            levels.AddRange(GameCenterHelper.GetLevels(2, HardMode.Easy, LevelSelectorManager.LevelCount));
+            levels.AddRange(GameCenterHelper.GetLevels(3, HardMode.Easy, LevelSelectorManager.LevelCount));
+            levels.AddRange(GameCenterHelper.GetLevels(0, HardMode.Medium, LevelSelectorManager.LevelCount));
+            levels.AddRange(GameCenterHelper.GetLevels(1, HardMode.Medium, LevelSelectorManager.LevelCount));
+            levels.AddRange(GameCenterHelper.GetLevels(2, HardMode.Medium, LevelSelectorManager.LevelCount));
+            levels.AddRange(GameCenterHelper.GetLevels(3, HardMode.Medium, LevelSelectorManager.LevelCount));
+            levels.AddRange(GameCenterHelper.GetLevels(0, HardMode.Hard, LevelSelectorManager.LevelCount));
+            levels.AddRange(GameCenterHelper.GetLevels(1, HardMode.Hard, LevelSelectorManager.LevelCount));
+            levels.AddRange(GameCenterHelper.GetLevels(2, HardMode.Hard, LevelSelectorManager.LevelCount));
+            levels.AddRange(GameCenterHelper.GetLevels(3, HardMode.Hard, LevelSelectorManager.LevelCount));
+            levels.AddRange(GameCenterHelper.GetLevels(0, HardMode.NightMare, LevelSelectorManager.LevelCount));
+            levels.AddRange(GameCenterHelper.GetLevels(1, HardMode.NightMare, LevelSelectorManager.LevelCount));
+            levels.AddRange(GameCenterHelper.GetLevels(2, HardMode.NightMare, LevelSelectorManager.LevelCount));
+            levels.AddRange(GameCenterHelper.GetLevels(3, HardMode.NightMare, LevelSelectorManager.LevelCount));
 
-            for (int i = 0; i < level.Count; i++)
+            for (int i = 0; i < levels.Count; i++)
             {
                 // Stars are cast to a byte, so a value above 255 would wrap.
-                bytes.Add((byte)level[i].Stars);
+                bytes.Add((byte)levels[i].Stars);
             }
 
             CloudInfo info = new CloudInfo

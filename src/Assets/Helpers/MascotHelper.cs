@@ -83,16 +83,16 @@ namespace Assets.Helpers
                 {
                     items = new Dictionary<MascotType, GameObject>();
 
-                    string current = PackManager.CurentPackId + "_";
+                    string namePrefix = PackManager.CurentPackId + "_";
 
                     foreach (Transform trans in MascotsTransform.OfType<Transform>())
                     {
-                        if (trans.name.StartsWith(current))
+                        if (trans.name.StartsWith(namePrefix))
                         {
                             // Enum.Parse throws on a name that is not a MascotType; the outer
                             // catch then drops the whole lookup, so nothing is cached and the scan
                             // runs again on the next call.
-                            var curType = (MascotType)Enum.Parse(typeof(MascotType), trans.name.Replace(current, string.Empty));
+                            var curType = (MascotType)Enum.Parse(typeof(MascotType), trans.name.Replace(namePrefix, string.Empty));
                             items.Add(curType, trans.gameObject);
                         }
                     }

@@ -361,7 +361,7 @@ namespace Assets.Helpers
                     return false;
                 }
                 outKitten = haveIncomplete[StaticRenderer.Rand.Next(0, haveIncomplete.Count)];
-                var item1 = Kittens[(byte)outKitten];
+                var kittenItems = Kittens[(byte)outKitten];
                 ItemFlag randFlag;
                 switch (StaticRenderer.Rand.Next(0, 5))
                 {
@@ -381,26 +381,26 @@ namespace Assets.Helpers
                         randFlag = ItemFlag.One;
                         break;
                 }
-                if (item1.HasFlag(randFlag))
+                if (kittenItems.HasFlag(randFlag))
                 {
-                    if (!item1.HasFlag(ItemFlag.One))
+                    if (!kittenItems.HasFlag(ItemFlag.One))
                     {
                         outItem = ItemFlag.One;
                     }
-                    else if (!item1.HasFlag(ItemFlag.Two))
+                    else if (!kittenItems.HasFlag(ItemFlag.Two))
                     {
                         outItem = ItemFlag.Two;
                     }
 
-                    else if (!item1.HasFlag(ItemFlag.Three))
+                    else if (!kittenItems.HasFlag(ItemFlag.Three))
                     {
                         outItem = ItemFlag.Three;
                     }
-                    else if (!item1.HasFlag(ItemFlag.Four))
+                    else if (!kittenItems.HasFlag(ItemFlag.Four))
                     {
                         outItem = ItemFlag.Four;
                     }
-                    else if (!item1.HasFlag(ItemFlag.Five))
+                    else if (!kittenItems.HasFlag(ItemFlag.Five))
                     {
                         outItem = ItemFlag.Five;
                     }

@@ -26,8 +26,8 @@ namespace Assets.Helpers
             {
                 return Application.systemLanguage;
             }
-            var description2 = description.Remove(0, 5);
-            return (SystemLanguage)Enum.Parse(typeof(SystemLanguage), description2);
+            var languageName = description.Remove(0, 5);
+            return (SystemLanguage)Enum.Parse(typeof(SystemLanguage), languageName);
         }
 
         public static string ConvertToDescription(SystemLanguage lang)

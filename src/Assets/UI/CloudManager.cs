@@ -155,7 +155,7 @@ namespace Assets.UI
                         }
                         // Skips the 12-byte date and coins header. Each call returns the next
                         // offset.
-                        var prefix = 12;
+                        var offset = 12;
                         // Backup size picks the layout: under 400 bytes is 4 Easy worlds of 96
                         // levels (12 + 384 = 396), under 800 is 4 Easy worlds of 192 (12 + 768 =
                         // 780), otherwise all 16 world and difficulty pairs of 192 (12 + 3072 =
@@ -164,33 +164,33 @@ namespace Assets.UI
                         {
                             for (byte i = 0; i < 4; i++)
                             {
-                                prefix = GameCenterHelper.SaveNextStarsFromBytes(i, HardMode.Easy, 96, prefix, _loadBytes);
+                                offset = GameCenterHelper.SaveNextStarsFromBytes(i, HardMode.Easy, 96, offset, _loadBytes);
                             }
                         }
                         else if (_loadBytes.Length < 800)
                         {
                             for (byte i = 0; i < 4; i++)
                             {
-                                prefix = GameCenterHelper.SaveNextStarsFromBytes(i, HardMode.Easy, LevelSelectorManager.LevelCount, prefix, _loadBytes);
+                                offset = GameCenterHelper.SaveNextStarsFromBytes(i, HardMode.Easy, LevelSelectorManager.LevelCount, offset, _loadBytes);
                             }
                         }
                         else
                         {
                             for (byte i = 0; i < 4; i++)
                             {
-                                prefix = GameCenterHelper.SaveNextStarsFromBytes(i, HardMode.Easy, LevelSelectorManager.LevelCount, prefix, _loadBytes);
+                                offset = GameCenterHelper.SaveNextStarsFromBytes(i, HardMode.Easy, LevelSelectorManager.LevelCount, offset, _loadBytes);
                             }
                             for (byte i = 0; i < 4; i++)
                             {
-                                prefix = GameCenterHelper.SaveNextStarsFromBytes(i, HardMode.Medium, LevelSelectorManager.LevelCount, prefix, _loadBytes);
+                                offset = GameCenterHelper.SaveNextStarsFromBytes(i, HardMode.Medium, LevelSelectorManager.LevelCount, offset, _loadBytes);
                             }
                             for (byte i = 0; i < 4; i++)
                             {
-                                prefix = GameCenterHelper.SaveNextStarsFromBytes(i, HardMode.Hard, LevelSelectorManager.LevelCount, prefix, _loadBytes);
+                                offset = GameCenterHelper.SaveNextStarsFromBytes(i, HardMode.Hard, LevelSelectorManager.LevelCount, offset, _loadBytes);
                             }
                             for (byte i = 0; i < 4; i++)
                             {
-                                prefix = GameCenterHelper.SaveNextStarsFromBytes(i, HardMode.NightMare, LevelSelectorManager.LevelCount, prefix, _loadBytes);
+                                offset = GameCenterHelper.SaveNextStarsFromBytes(i, HardMode.NightMare, LevelSelectorManager.LevelCount, offset, _loadBytes);
                             }
                         }
                         
@@ -233,11 +233,11 @@ namespace Assets.UI
                                 break;
                             }
 
-                            var listOfdata = new List<byte>();
+                            var saveBytes = new List<byte>();
                             // Must match the restore layout: ticks, then coins, then stars in
                             // Easy, Medium, Hard, NightMare order, worlds 0 to 3, 192 levels each.
-                            listOfdata.AddRange(BitConverter.GetBytes(DateTime.Now.Ticks));
-                            listOfdata.AddRange(BitConverter.GetBytes(GameCenterHelper.GetCoins()));
+                            saveBytes.AddRange(BitConverter.GetBytes(DateTime.Now.Ticks));
+                            saveBytes.AddRange(BitConverter.GetBytes(GameCenterHelper.GetCoins()));
 
                             var levels = GameCenterHelper.GetLevels(0, HardMode.Easy, LevelSelectorManager.LevelCount);
                             levels.AddRange(GameCenterHelper.GetLevels(1, HardMode.Easy, LevelSelectorManager.LevelCount));
@@ -264,10 +264,10 @@ namespace Assets.UI
                             for (int i = 0; i < levels.Count; i++)
                             {
                                 // Stars are truncated to a byte each.
-                                listOfdata.Add((byte)levels[i].Stars);
+                                saveBytes.Add((byte)levels[i].Stars);
                             }
 
-                            _loadBytes = listOfdata.ToArray();
+                            _loadBytes = saveBytes.ToArray();
 
                             // The signature is kept as raw bytes, base64-decoded from prefs, and
                             // encoded back on restore.

@@ -98,20 +98,20 @@ namespace Assets.UI
             _kittensIndexes.Clear();
             while (_kittensIndexes.Count < 9)
             {
-                List<int> curent = null;
+                List<int> row = null;
                 switch (World.StaticRenderer.Rand.Next(0, 3))
                 {
-                    case 0: curent = row1; break;
-                    case 1: curent = row2; break;
-                    case 2: curent = row3; break;
+                    case 0: row = row1; break;
+                    case 1: row = row2; break;
+                    case 2: row = row3; break;
                     default: continue;
                 }
                 // Once a row is empty its draws do nothing, so the loop just draws again; it ends
                 // after all nine indices are placed.
-                if (curent.Count > 0)
+                if (row.Count > 0)
                 {
-                    _kittensIndexes.Add(curent[0]);
-                    curent.RemoveAt(0);
+                    _kittensIndexes.Add(row[0]);
+                    row.RemoveAt(0);
                 }
             }
         }
@@ -152,17 +152,17 @@ namespace Assets.UI
             if (obj.name.StartsWith("Card"))
             {
                 // Card names must be "Card_" followed by the index, or the conversion throws.
-                int Card_index = Convert.ToInt32(obj.name.Replace("Card_", string.Empty));
-                var currentImage = _cards[Card_index];
+                int cardIndex = Convert.ToInt32(obj.name.Replace("Card_", string.Empty));
+                var currentImage = _cards[cardIndex];
                 // Only face-down cards count, so clicking an open card does not add to the count.
                 if (currentImage.sprite == World.Prefabs.Factory.CardOff)
                 {
                     openCount++;
-                    var kittenIndex = _kittensIndexes[Card_index];
+                    var kittenIndex = _kittensIndexes[cardIndex];
                     currentImage.sprite = World.Prefabs.Factory.CardOn;
-                    _kittens[Card_index].sprite = PackManager.Factory.Kittens[kittenIndex];
-                    _kittens[Card_index].SetNativeSize();
-                    _kittens[Card_index].enabled = true;
+                    _kittens[cardIndex].sprite = PackManager.Factory.Kittens[kittenIndex];
+                    _kittens[cardIndex].SetNativeSize();
+                    _kittens[cardIndex].enabled = true;
                     _kittensResult.Add(kittenIndex);
 
                     // Opened cards after the third are not stopped here and keep adding to the

@@ -149,11 +149,11 @@ namespace Assets.UI
         }
         private void RefreshViewVideo()
         {
-            var gift1Text = _takeList[0];
+            var videoText = _takeList[0];
             var remain = QuestHelper.GiftForVideo();
             if (remain.TotalMilliseconds >= 0)
             {
-                gift1Text.text = new System.DateTime(0).Add(remain).ToString("H:mm:ss");
+                videoText.text = new System.DateTime(0).Add(remain).ToString("H:mm:ss");
                 _textToUpdate[0] = false;
             }
             else if (AdHelper.VideoAd.LoadingProgress)
@@ -161,7 +161,7 @@ namespace Assets.UI
                 // While the video loads, the dots around the label grow by 0.3 per tick. Convert
                 // rounds to the nearest whole number, so the dot count cycles from 0 up to 3 and
                 // back to 0.
-                gift1Text.text = (new string('.', Convert.ToInt32(_pointCount)) + TranslateHelper.GetTextValue("Menu_Conn") + new string('.', Convert.ToInt32(_pointCount))).ToUpper();
+                videoText.text = (new string('.', Convert.ToInt32(_pointCount)) + TranslateHelper.GetTextValue("Menu_Conn") + new string('.', Convert.ToInt32(_pointCount))).ToUpper();
                 _textToUpdate[0] = false;
                 _pointCount += 0.3f;
                 if (_pointCount >= 3)
@@ -171,8 +171,8 @@ namespace Assets.UI
             }
             else
             {
-                TranslateHelper.SetText(gift1Text, "Menu_Take");
-                gift1Text.text = gift1Text.text + " $" + "70";
+                TranslateHelper.SetText(videoText, "Menu_Take");
+                videoText.text = videoText.text + " $" + "70";
                 _textToUpdate[0] = true;
             }
         }

@@ -114,11 +114,11 @@ namespace Assets.UI
         private void RefreshCountsAndImages()
         {
             //Easy
-            var stars = GameCenterHelper.GetCompleted(PackManager.CurentPackId, HardMode.Easy);
-            _modeCounts[0].text = stars + "/192";
-            // The fill covers what is left, not what is done: 48 of 192 stars gives 1 - 0.25 =
+            var completed = GameCenterHelper.GetCompleted(PackManager.CurentPackId, HardMode.Easy);
+            _modeCounts[0].text = completed + "/192";
+            // The fill covers what is left, not what is done: 48 of 192 levels done gives 1 - 0.25 =
             // 0.75.
-            _fillImages[0].fillAmount = 1 - (stars / (float)LevelSelectorManager.LevelCount);
+            _fillImages[0].fillAmount = 1 - (completed / (float)LevelSelectorManager.LevelCount);
 
             //Medium
             if (SecurePrefs.SecureItems.IsModeLocked(HardMode.Medium))
@@ -132,12 +132,12 @@ namespace Assets.UI
             }
             else
             {
-                stars = GameCenterHelper.GetCompleted(PackManager.CurentPackId, HardMode.Medium);
-                _modeCounts[1].text = stars + "/192";
+                completed = GameCenterHelper.GetCompleted(PackManager.CurentPackId, HardMode.Medium);
+                _modeCounts[1].text = completed + "/192";
                 _modeImages[1].sprite = MediumSprite;
                 _modeImages[1].SetNativeSize();
                 _fillImages[1].enabled = true;
-                _fillImages[1].fillAmount = 1 - (stars / (float)LevelSelectorManager.LevelCount);
+                _fillImages[1].fillAmount = 1 - (completed / (float)LevelSelectorManager.LevelCount);
             }
 
             //Hard
@@ -150,12 +150,12 @@ namespace Assets.UI
             }
             else
             {
-                stars = GameCenterHelper.GetCompleted(PackManager.CurentPackId, HardMode.Hard);
-                _modeCounts[2].text = stars + "/192";
+                completed = GameCenterHelper.GetCompleted(PackManager.CurentPackId, HardMode.Hard);
+                _modeCounts[2].text = completed + "/192";
                 _modeImages[2].sprite = HardSprite;
                 _modeImages[2].SetNativeSize();
                 _fillImages[2].enabled = true;
-                _fillImages[2].fillAmount = 1 - (stars / (float)LevelSelectorManager.LevelCount);
+                _fillImages[2].fillAmount = 1 - (completed / (float)LevelSelectorManager.LevelCount);
             }
 
             //NightMare
@@ -168,12 +168,12 @@ namespace Assets.UI
             }
             else
             {
-                stars = GameCenterHelper.GetCompleted(PackManager.CurentPackId, HardMode.NightMare);
-                _modeCounts[3].text = stars + "/192";
+                completed = GameCenterHelper.GetCompleted(PackManager.CurentPackId, HardMode.NightMare);
+                _modeCounts[3].text = completed + "/192";
                 _modeImages[3].sprite = NightMareSprite;
                 _modeImages[3].SetNativeSize();
                 _fillImages[3].enabled = true;
-                _fillImages[3].fillAmount = 1 - (stars / (float)LevelSelectorManager.LevelCount);
+                _fillImages[3].fillAmount = 1 - (completed / (float)LevelSelectorManager.LevelCount);
             }
         }
 

@@ -58,8 +58,8 @@ namespace Assets.UI
                 title.text = (("Difficulty_" + GameCenterHelper.GetLastHardMode()).GetTextValue() ?? string.Empty);
                 title.text = title.text.ToUpper();
 
-                var scorevalue = gameObject.transform.FindChild("ScoreValue").GetComponent<Text>();
-                scorevalue.text = '+' + World.Instance.Cicle.BallContainer.Score.ToString();
+                var scoreValue = gameObject.transform.FindChild("ScoreValue").GetComponent<Text>();
+                scoreValue.text = '+' + World.Instance.Cicle.BallContainer.Score.ToString();
 
                 var scoreCoins = gameObject.transform.FindChild("Coins").transform.FindChild("CoinsCount").GetComponent<Text>();
                 scoreCoins.text = World.Instance.Cicle.BallContainer.HardManager.CoinsAdded.ToString();

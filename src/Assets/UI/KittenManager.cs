@@ -109,10 +109,10 @@ namespace Assets.UI
                     _sellKittensButton = _blob.transform.FindChild("SellKittensButton").gameObject;
                     _sellKittensButtonText = _sellKittensButton.transform.FindChild("Text").GetComponent<Text>();
                     _blobItems = new Image[5];
-                    var blob = _blob.transform.FindChild("Images");
+                    var images = _blob.transform.FindChild("Images");
                     for (int index = 0; index < 5; index++)
                     {
-                        _blobItems[index] = blob.FindChild("Image_" + index).GetComponent<Image>();
+                        _blobItems[index] = images.FindChild("Image_" + index).GetComponent<Image>();
                     }
 
                     UnityUiHelper.Subscribe(_blob, OnClick);
@@ -126,8 +126,8 @@ namespace Assets.UI
 
         private void Update()
         {
-            Vector2 gpad_vec;
-            if (GamePad.HitTest(out gpad_vec))
+            Vector2 touchPoint;
+            if (GamePad.HitTest(out touchPoint))
             {
                 // A tap closes the popup when the selected set is incomplete, or when it lands
                 // outside the popup rect.
@@ -143,10 +143,10 @@ namespace Assets.UI
 
                         // The hit point is treated as a world position and converted to screen,
                         // then into the popup's local space for the bounds check.
-                        gpad_vec = RectTransformUtility.WorldToScreenPoint(Camera.main, gpad_vec);
+                        touchPoint = RectTransformUtility.WorldToScreenPoint(Camera.main, touchPoint);
                         Vector2 point;
 
-                        RectTransformUtility.ScreenPointToLocalPointInRectangle(rt, gpad_vec, Camera.main, out point);
+                        RectTransformUtility.ScreenPointToLocalPointInRectangle(rt, touchPoint, Camera.main, out point);
 
                         if (!rt.rect.Contains(point))
                         {
@@ -202,8 +202,8 @@ namespace Assets.UI
             // images shift down 50 and the button is hidden.
             if (SecurePrefs.HasAllFlag(SecurePrefs.SecureItems.Kittens[kittenIndex]))
             {
-                var blob = _blob.transform.FindChild("Images");
-                blob.localPosition = new Vector2(blob.localPosition.x, 0f);
+                var images = _blob.transform.FindChild("Images");
+                images.localPosition = new Vector2(images.localPosition.x, 0f);
                 var rt = _blob.GetComponent<RectTransform>();
                 rt.sizeDelta = new Vector2(500f, 460f);
 
@@ -212,8 +212,8 @@ namespace Assets.UI
             }
             else
             {         
-                var blob = _blob.transform.FindChild("Images");
-                blob.localPosition = new Vector2(blob.localPosition.x, -50);
+                var images = _blob.transform.FindChild("Images");
+                images.localPosition = new Vector2(images.localPosition.x, -50);
                 var rt = _blob.GetComponent<RectTransform>();
                 rt.sizeDelta = new Vector2(500, 400);
 

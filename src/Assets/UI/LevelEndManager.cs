@@ -108,9 +108,9 @@ namespace Assets.UI
                             // Translated text writes format placeholders with square brackets:
                             // "[0]/[1]" becomes "{0}/{1}" before string.Format fills in collected
                             // and required coins.
-                            string st = TranslateHelper.GetTextValue("Menu_Coins").Replace("[", "{").Replace("]", "}"); ;
+                            string coinsFormat = TranslateHelper.GetTextValue("Menu_Coins").Replace("[", "{").Replace("]", "}");
 
-                            result += string.Format(st, World.Instance.Cicle.BallContainer.HardManager.CoinsAdded, World.Instance.Cicle.BallContainer.HardManager.CoinsCount);
+                            result += string.Format(coinsFormat, World.Instance.Cicle.BallContainer.HardManager.CoinsAdded, World.Instance.Cicle.BallContainer.HardManager.CoinsCount);
                         }
 
                     }
@@ -338,15 +338,15 @@ namespace Assets.UI
                             GainExpirience();
                             break;
                         }
-                        // pnts picks the variant within a kitten's item sprites. Two..Five map to
+                        // itemIndex picks the variant within a kitten's item sprites. Two..Five map to
                         // 1..4, and any other flag to 0.
-                        int pnts = 0;
+                        int itemIndex = 0;
                         switch (flag)
                         {
-                            case ItemFlag.Two: pnts = 1; break;
-                            case ItemFlag.Three: pnts = 2; break;
-                            case ItemFlag.Four: pnts = 3; break;
-                            case ItemFlag.Five: pnts = 4; break;
+                            case ItemFlag.Two: itemIndex = 1; break;
+                            case ItemFlag.Three: itemIndex = 2; break;
+                            case ItemFlag.Four: itemIndex = 3; break;
+                            case ItemFlag.Five: itemIndex = 4; break;
                         }
                         // Either a whole kitten is shown with its bonus points, or a single item.
                         bool isKitten = SecureItems.SetKittenItem(type, flag);
@@ -362,7 +362,7 @@ namespace Assets.UI
                         {
                             // Five item sprites per kitten type: type 2 with flag Four uses index
                             // 2*5+3 = 13.
-                            _kittenItem.sprite = PackManager.Factory.KittenItems[((int)type) * 5 + pnts];
+                            _kittenItem.sprite = PackManager.Factory.KittenItems[((int)type) * 5 + itemIndex];
                             _kittenItem.SetNativeSize();
                             _kittenItem.enabled = true;
                         }

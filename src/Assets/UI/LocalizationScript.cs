@@ -44,19 +44,19 @@ namespace Assets.UI
             {
                 // A saved choice wins. Otherwise a Polish or Russian system language is used,
                 // anything else becomes English, and the result is saved for later runs.
-                string lock_lang = GameCenterHelper.GetLanguage();
-                if (string.IsNullOrEmpty(lock_lang))
+                string language = GameCenterHelper.GetLanguage();
+                if (string.IsNullOrEmpty(language))
                 {                                       
                     if (Application.systemLanguage == SystemLanguage.Polish)
-                        lock_lang = "Lang_Polish";
+                        language = "Lang_Polish";
                     else if (Application.systemLanguage == SystemLanguage.Russian)
-                        lock_lang = "Lang_Russian";
+                        language = "Lang_Russian";
                     else
-                        lock_lang = "Lang_English";
-                    GameCenterHelper.SaveLanguage(lock_lang);
+                        language = "Lang_English";
+                    GameCenterHelper.SaveLanguage(language);
                 }
                 // An unrecognized saved value leaves the current language unchanged.
-                switch (lock_lang)
+                switch (language)
                 {
                     case "Lang_English":
                         LanguageManager.Instance.ChangeLanguage("en");
