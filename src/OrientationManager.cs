@@ -6,9 +6,9 @@ using Assets.Game.Enums;
 
 public class OrientationManager : MonoBehaviour
 {
-    public static bool IsLandscapeOrientationCalc = default(bool);
+    public static bool IsLandscapeOrientationCalc = false;
 
-    public static bool WallSpriteEnabled = default(bool);
+    public static bool WallSpriteEnabled = false;
 
     public static void CheckOrientation()
     {

@@ -589,10 +589,7 @@ namespace Assets.Game
                 World.Gui.AppendToCanvas("GUI_EndLevel");
             }
 	    
-            if (BallContainer.IsWinner)
-            {
-            }
-            else
+            if (!BallContainer.IsWinner)
                 World.Audios.PlayLoss();
         }
     }

@@ -11,8 +11,6 @@ using Assets.UI.Base;
 
 namespace Assets.UI
 {
-    using Image = Image;
-
     /// <summary>
     /// Screen showing 16 kitten sets of 5 items each; a complete set can be sold for coins from a
     /// popup.

@@ -259,11 +259,8 @@ namespace Assets.Game.Levels
                         if (newBall != null)
                         {
                             newBall = (BallType?)(((byte)newBall) + 1);
-                            if (newBall != null)
-                            {
-                                if ((byte)newBall > 6)
-                                    newBall = BallType.B1;
-                            }
+                            if ((byte)newBall > 6)
+                                newBall = BallType.B1;
                         }
 
                         current.Add(newBall);
