@@ -346,8 +346,8 @@ public class ChainCollection : ISerialize
                     {
                         counter++;
                     }
-                    // excludedIds holds the ids already being destroyed, so the chained bomb cannot queue
-                    // those balls again.
+                    // The ids already being destroyed go in as the excluded ids, so the chained
+                    // bomb cannot queue those balls again.
                     DestroyBomb(ball, ids, false);
                 }
                 digitValues.Add(digitValue + "");
