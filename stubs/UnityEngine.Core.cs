@@ -60,8 +60,6 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         private Transform _transform;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name) : this(name, new Transform()) { Engine.Roots.Add(this); }
 
         internal GameObject(string name, Transform transform)
@@ -172,7 +170,6 @@ namespace UnityEngine
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
@@ -252,9 +249,6 @@ namespace UnityEngine
             localScale = new Vector3(Div(lossy.x, ps.x), Div(lossy.y, ps.y), Div(lossy.z, ps.z));
             Engine.Refresh(gameObject);
         }
-
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
 
         /// <summary>Direct child by name (a '/'-separated path walks down), null if none.</summary>
         public Transform FindChild(string name)

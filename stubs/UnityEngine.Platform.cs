@@ -8,7 +8,7 @@ using System.Text;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform { WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxEditor = 16, WP8Player = 21 }
+    public enum RuntimePlatform { IPhonePlayer = 8, Android = 11, WP8Player = 21 }
 
     /// <summary>Unity's full list of names (they are Enum.Parse'd from saved values and object names).</summary>
     public enum SystemLanguage
@@ -20,7 +20,7 @@ namespace UnityEngine
         ChineseTraditional, Unknown
     }
 
-    public enum ScreenOrientation { Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4 }
+    public enum ScreenOrientation { Portrait = 1, LandscapeLeft = 3 }
 
     public enum KeyCode { D = 100, Escape = 27 }
 
