@@ -189,7 +189,7 @@ namespace Assets.Helpers
                     CloudInfo data = snapshotBytes.DeSerializeOne<CloudInfo>();
 
                     byte[] bytes = data.LoadBytes.ToArray();
-                    int cur = 12;
+                    int offset = 12;
 
                     // The order of these modes and packs must match the order in GetSavedData, or
                     // stars land on the wrong levels.
@@ -197,22 +197,22 @@ namespace Assets.Helpers
                     {
                         // Each call reads the star bytes for one pack and mode and returns the
                         // offset where the next one starts.
-                        cur = GameCenterHelper.SaveNextStarsFromBytes(i, HardMode.Easy, LevelSelectorManager.LevelCount, cur, bytes);
+                        offset = GameCenterHelper.SaveNextStarsFromBytes(i, HardMode.Easy, LevelSelectorManager.LevelCount, offset, bytes);
                     }
 
                     for (int i = 0; i < 4; i++)
                     {
-                        cur = GameCenterHelper.SaveNextStarsFromBytes(i, HardMode.Medium, LevelSelectorManager.LevelCount, cur, bytes);
+                        offset = GameCenterHelper.SaveNextStarsFromBytes(i, HardMode.Medium, LevelSelectorManager.LevelCount, offset, bytes);
                     }
 
                     for (int i = 0; i < 4; i++)
                     {
-                        cur = GameCenterHelper.SaveNextStarsFromBytes(i, HardMode.Hard, LevelSelectorManager.LevelCount, cur, bytes);
+                        offset = GameCenterHelper.SaveNextStarsFromBytes(i, HardMode.Hard, LevelSelectorManager.LevelCount, offset, bytes);
                     }
 
                     for (int i = 0; i < 4; i++)
                     {
-                        cur = GameCenterHelper.SaveNextStarsFromBytes(i, HardMode.NightMare, LevelSelectorManager.LevelCount, cur, bytes);
+                        offset = GameCenterHelper.SaveNextStarsFromBytes(i, HardMode.NightMare, LevelSelectorManager.LevelCount, offset, bytes);
                     }
 
                     if (data.Signature != null)

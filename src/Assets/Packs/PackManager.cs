@@ -213,8 +213,8 @@ namespace Assets.Packs
                 // must take the same lock for the enumeration to stay valid.
                 lock (World.Balls)
                 {
-                    foreach (var k in World.Balls)
-                        k.Value.BallType = k.Value.BallType;
+                    foreach (var pair in World.Balls)
+                        pair.Value.BallType = pair.Value.BallType;
                     World.StaticRenderer.SetCurrentSphere();
                     SplashChanged();
                 }

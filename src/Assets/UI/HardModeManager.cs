@@ -115,7 +115,7 @@ namespace Assets.UI
         {
             //Easy
             var completed = GameCenterHelper.GetCompleted(PackManager.CurentPackId, HardMode.Easy);
-            _modeCounts[0].text = completed + "/192";
+            _modeCounts[0].text = completed + "/" + LevelSelectorManager.LevelCount;
             // The fill covers what is left, not what is done: 48 of 192 levels done gives 1 - 0.25 =
             // 0.75.
             _fillImages[0].fillAmount = 1 - (completed / (float)LevelSelectorManager.LevelCount);
@@ -133,7 +133,7 @@ namespace Assets.UI
             else
             {
                 completed = GameCenterHelper.GetCompleted(PackManager.CurentPackId, HardMode.Medium);
-                _modeCounts[1].text = completed + "/192";
+                _modeCounts[1].text = completed + "/" + LevelSelectorManager.LevelCount;
                 _modeImages[1].sprite = MediumSprite;
                 _modeImages[1].SetNativeSize();
                 _fillImages[1].enabled = true;
@@ -151,7 +151,7 @@ namespace Assets.UI
             else
             {
                 completed = GameCenterHelper.GetCompleted(PackManager.CurentPackId, HardMode.Hard);
-                _modeCounts[2].text = completed + "/192";
+                _modeCounts[2].text = completed + "/" + LevelSelectorManager.LevelCount;
                 _modeImages[2].sprite = HardSprite;
                 _modeImages[2].SetNativeSize();
                 _fillImages[2].enabled = true;
@@ -169,7 +169,7 @@ namespace Assets.UI
             else
             {
                 completed = GameCenterHelper.GetCompleted(PackManager.CurentPackId, HardMode.NightMare);
-                _modeCounts[3].text = completed + "/192";
+                _modeCounts[3].text = completed + "/" + LevelSelectorManager.LevelCount;
                 _modeImages[3].sprite = NightMareSprite;
                 _modeImages[3].SetNativeSize();
                 _fillImages[3].enabled = true;
